@@ -346,6 +346,26 @@ namespace DRAVEVIO.Robotics.BootServer {
 
 	}
 	/// <summary>
+	/// A remote file time as the native library writes it: seven 32-bit fields in this order.
+	/// </summary>
+	internal struct RobSystemTime {
+
+		public int Year;
+
+		public int Month;
+
+		public int Day;
+
+		public int Hour;
+
+		public int Minute;
+
+		public int Second;
+
+		public int MilliSecond;
+
+	}
+	/// <summary>
 	/// Extended details of one remote file, as returned with the richer search. The first three
 	/// fields match RobFileInfo in the same order. The same layout rule applies: do not reorder,
 	/// insert or retype fields while native memory is read into this struct.

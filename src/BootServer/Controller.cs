@@ -1195,7 +1195,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 // Get the DeviceList
                 string strXmlMassStorageOrder = string.Empty;
 
-                this._cServer.Get(this.Url, "StorageDevice2", string.Empty,
+                _cServer.Get(this.Url, "StorageDevice2", string.Empty,
                     out strXmlMassStorageOrder);
 
                 // The reply is tab separated. Token 0 is a header whose sixth space-separated word
@@ -1283,7 +1283,7 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 // The URL is built as Url + "/" + "/DHROOT", which gives a double slash before
                 // DHROOT.
-                this._cServer.Get(string.Format("{0}/{1}", this.Url, "/DHROOT"), "EnvironmentVar",
+                _cServer.Get(string.Format("{0}/{1}", this.Url, "/DHROOT"), "EnvironmentVar",
                     var, out value);
             }
             catch (Exception exc)
@@ -1304,7 +1304,7 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 string strXmlResult = string.Empty;
 
-                this._cServer.Get(this.Url, "CtrlName",
+                _cServer.Get(this.Url, "CtrlName",
                                   string.Empty, out strXmlResult);
 
                 if (!string.IsNullOrEmpty(strXmlResult) && strXmlResult.Length > 0)
@@ -1337,7 +1337,7 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 // A null name is sent as an empty quoted name.
                 string strXmlparamNames = name != null ? string.Format("-Name \"{0}\"", name) : "-Name \"\"";
-                this._cServer.Set(this.Url, "CtrlName", strXmlparamNames);
+                _cServer.Set(this.Url, "CtrlName", strXmlparamNames);
             }
             catch (Exception exc)
             {
@@ -1359,7 +1359,7 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 string strXmlResult = string.Empty;
 
-                this._cServer.Get(this.Url, "CtrlID",
+                _cServer.Get(this.Url, "CtrlID",
                                   string.Empty, out strXmlResult);
 
                 if (!string.IsNullOrEmpty(strXmlResult) && strXmlResult.Length > 0)
@@ -1414,7 +1414,7 @@ namespace DRAVEVIO.Robotics.BootServer
 
                 string strXmlParamNames = strRestartMode;
 
-                this._cServer.Set(this.Url, "Restart",
+                _cServer.Set(this.Url, "Restart",
                                   strXmlParamNames);
 			}
 			catch (Exception exc)
@@ -1436,7 +1436,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 
                 string strXmlParamNames = string.Format("-path {0}", path);
 
-                this._cServer.Set(this.Url, "InboxUpgradeBootServer",
+                _cServer.Set(this.Url, "InboxUpgradeBootServer",
                                   strXmlParamNames, out strXmlResult);
                 // True means only that Set returned without throwing; the reply content is not
                 // checked.
@@ -1473,7 +1473,7 @@ namespace DRAVEVIO.Robotics.BootServer
 
                 string strXmlParamNames = string.Format("-path {0}", path);
 
-                this._cServer.Set(this.Url, "InboxPreInstallCheck",
+                _cServer.Set(this.Url, "InboxPreInstallCheck",
                                   strXmlParamNames, out strXmlResult);
 
                 // A non-empty reply counts as a passed check. Unlike most members, failures are
@@ -1505,7 +1505,7 @@ namespace DRAVEVIO.Robotics.BootServer
 
                 string strXmlparamNames = "-Type ctrl";
 
-                this._cServer.Get(this.Url, "InboxPath",
+                _cServer.Get(this.Url, "InboxPath",
                                   strXmlparamNames, out strXmlResult);
 
                 // The reply's first 6 characters are dropped. Length 6 passes this check and
@@ -1563,7 +1563,7 @@ namespace DRAVEVIO.Robotics.BootServer
                         break;
                 }
 
-                this._cServer.Get(this.Url, "InboxVersion",
+                _cServer.Get(this.Url, "InboxVersion",
                                   strXmlparamNames, out strXmlResult);
 
                 // The reply's first 8 characters are dropped. Length 8 passes this check and
@@ -1593,7 +1593,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 string strXmlResult = string.Empty;
                 string strXmlparamNames = string.Empty;
 
-                this._cServer.Get(this.Url, "InboxState",
+                _cServer.Get(this.Url, "InboxState",
                                   strXmlparamNames, out strXmlResult);
 
                 if (!string.IsNullOrEmpty(strXmlResult) && strXmlResult.Length > 7)
@@ -1620,7 +1620,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 string strXmlResult = string.Empty;
                 string strXmlparamNames = string.Empty;
 
-                this._cServer.Get(this.Url, "InboxIsBusy",
+                _cServer.Get(this.Url, "InboxIsBusy",
                                   strXmlparamNames, out strXmlResult);
                 // This is true only when the text after the 6-character prefix is exactly "true"
                 // (case-sensitive).
@@ -1663,8 +1663,8 @@ namespace DRAVEVIO.Robotics.BootServer
 
                 // The timeout is set on the shared command server and is never restored. Every
                 // later call on any instance also waits up to 600000 ms.
-                this._cServer.SetTimeout(600000);//wait up to 10 minutes
-                this._cServer.Set(this.Url, "InstallNewSystem",
+                _cServer.SetTimeout(600000);//wait up to 10 minutes
+                _cServer.Set(this.Url, "InstallNewSystem",
                                   paramNames, out strCmdResult);
 
                 if (!string.IsNullOrEmpty(strCmdResult))
@@ -1693,7 +1693,7 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 string paramNames = "-Type Release";
                 string versionXml = string.Empty;
-                this._cServer.Get(this.Url, "VersionInfo", paramNames, out versionXml);
+                _cServer.Get(this.Url, "VersionInfo", paramNames, out versionXml);
 
                 if (!string.IsNullOrEmpty(versionXml))
                 {
@@ -1739,7 +1739,7 @@ namespace DRAVEVIO.Robotics.BootServer
             try
             {
                 string paramNames = string.Format("-Type Release -SystemName \"{0}\"", system);
-                this._cServer.Get(this.Url, "SystemInfo", paramNames, out versionInfo); 
+                _cServer.Get(this.Url, "SystemInfo", paramNames, out versionInfo); 
             }
             catch (Exception exc)
             {
@@ -1760,7 +1760,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 // second space-separated word of the reply is parsed as the size.
                 string paramNames = "-Name /hd0a";
                 string outargs = string.Empty;
-                this._cServer.Get(ControllerUrl, "DiskSpace", paramNames, out outargs);
+                _cServer.Get(ControllerUrl, "DiskSpace", paramNames, out outargs);
                 if (!string.IsNullOrEmpty(outargs))
                 {
                     val = long.Parse(outargs.Split(' ')[1]);
@@ -1843,7 +1843,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 {
                     string tmpDomList = string.Empty;
 
-                    this._cServer.Get(ControllerUrl, "UserGrants",
+                    _cServer.Get(ControllerUrl, "UserGrants",
                                       string.Empty, out tmpDomList);
 
                     // An empty reply keeps the previously cached grants XML, which may belong to

@@ -498,7 +498,7 @@ namespace DRAVEVIO.Robotics.BootServer
             catch (GeneralException exGeneral)
             {
                 bExist = false;
-                if (exGeneral.HResult != (int)ReturnCodeRobAPI.ROB_E_INVALIDPATH)
+                if (exGeneral.HResult != unchecked((int)ReturnCodeRobAPI.ROB_E_INVALIDPATH))
                 {
                     ExceptionHelp.ReThrowException(this, "FileExists", exGeneral);
                 }
@@ -510,7 +510,7 @@ namespace DRAVEVIO.Robotics.BootServer
             if (hr < 0)
             {
                 // Not-found and invalid-path results mean false. Other failures are raised.
-                if (hr == (int)ReturnCodeRobAPI.ROB_E_REMOTE_FILE_NOT_FOUND || hr == (int)ReturnCodeRobAPI.ROB_E_INVALIDPATH)
+                if (hr == unchecked((int)ReturnCodeRobAPI.ROB_E_REMOTE_FILE_NOT_FOUND) || hr == unchecked((int)ReturnCodeRobAPI.ROB_E_INVALIDPATH))
                 {
                     bExist = false;
                 }
@@ -576,7 +576,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 catch (GeneralException ex)
                 {
                     // Not-found from the listing means no match, not an error.
-                    if (ex.HResult != (int)ReturnCodeRobAPI.ROB_E_REMOTE_FILE_NOT_FOUND)
+                    if (ex.HResult != unchecked((int)ReturnCodeRobAPI.ROB_E_REMOTE_FILE_NOT_FOUND))
                     {
                         ExceptionHelp.ReThrowException(this, "FileInfoExist", ex);
                     }
@@ -896,7 +896,7 @@ namespace DRAVEVIO.Robotics.BootServer
                             int hr = AdaptFileSystem.AdtDirectoryExists((int)_clientId, ctrlName, ref bExist);
                             if (hr < 0)
                             {
-                                if (hr != (int)ReturnCodeRobAPI.ROB_E_REMOTE_FILE_NOT_FOUND)
+                                if (hr != unchecked((int)ReturnCodeRobAPI.ROB_E_REMOTE_FILE_NOT_FOUND))
                                 {
                                     ReturnCodeRobAPI[] rcg = new ReturnCodeRobAPI[3]{
                                         ReturnCodeRobAPI.ROB_E_TIMEOUT, ReturnCodeRobAPI.ROB_E_NOTCONNECTED, ReturnCodeRobAPI.ROB_E_INVALIDENCODING

@@ -4,8 +4,6 @@ using Microsoft.Win32;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
 
-using DRAVEVIO.Robotics.BootServer.Diagnostics;
-using DRAVEVIO.Robotics.Windows.Handling;
 
 namespace DRAVEVIO.Robotics.BootServer
 {

@@ -543,7 +543,7 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 NetTrace.Write("[InstallSystem] Requesting to abort file transfer .... [{0}]\n", System.Environment.TickCount);
 
-                ThreadPool.QueueUserWorkItem(new WaitCallback(AbortFileOperations), this);
+                System.Threading.ThreadPool.QueueUserWorkItem(new WaitCallback(AbortFileOperations), this);
             }
             catch (Exception e)
             {

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
-using DRAVEVIO.Robotics.Net;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.BootServer.Properties;
 

@@ -5,7 +5,6 @@ namespace DRAVEVIO.Robotics.BootServer
   using System.Xml;
   using System.Threading;
   using DRAVEVIO.Robotics.Dcl;
-  using DRAVEVIO.Robotics.Dcl.System;
 
   /// <summary>
   /// The class responsible for handling the restart controller UI.

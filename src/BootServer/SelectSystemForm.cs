@@ -5,7 +5,6 @@ namespace DRAVEVIO.Robotics.BootServer
   using System.ComponentModel;
   using System.Windows.Forms;
   using DRAVEVIO.Robotics.Dcl;
-  using DRAVEVIO.Robotics.Dcl.System;
 
   /// <summary>
   /// The class responsible for handling the select system UI.

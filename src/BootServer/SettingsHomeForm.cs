@@ -11,12 +11,12 @@ namespace DRAVEVIO.Robotics.BootServer
     /// </summary>
     public class SettingsHomeForm : System.Windows.Forms.Form
     {
-        private DRAVEVIO.Robotics.Tps.Windows.Forms.MultiLineButton btnCancel;
-        private DRAVEVIO.Robotics.Tps.Windows.Forms.GroupBox gbContainer;
+        private MultiLineButton btnCancel;
+        private GroupBox gbContainer;
         private System.Windows.Forms.Panel pnlButtons;
-        private DRAVEVIO.Robotics.Tps.Windows.Forms.MultiLineButton btnOK;
-        private DRAVEVIO.Robotics.Tps.Windows.Forms.MultiLineButton btnMisc;
-        private DRAVEVIO.Robotics.Tps.Windows.Forms.MultiLineButton btnServPCInfo;
+        private MultiLineButton btnOK;
+        private MultiLineButton btnMisc;
+        private MultiLineButton btnServPCInfo;
         private System.Windows.Forms.Label lblGateway;
         private System.Windows.Forms.Label lblSubnet;
         private System.Windows.Forms.RadioButton rbObtainAuto;
@@ -133,11 +133,11 @@ namespace DRAVEVIO.Robotics.BootServer
         private void InitializeComponent()
         {
             this.pnlButtons = new System.Windows.Forms.Panel();
-            this.btnCancel = new DRAVEVIO.Robotics.Tps.Windows.Forms.MultiLineButton();
-            this.btnOK = new DRAVEVIO.Robotics.Tps.Windows.Forms.MultiLineButton();
-            this.btnMisc = new DRAVEVIO.Robotics.Tps.Windows.Forms.MultiLineButton();
-            this.btnServPCInfo = new DRAVEVIO.Robotics.Tps.Windows.Forms.MultiLineButton();
-            this.gbContainer = new DRAVEVIO.Robotics.Tps.Windows.Forms.GroupBox();
+            this.btnCancel = new MultiLineButton();
+            this.btnOK = new MultiLineButton();
+            this.btnMisc = new MultiLineButton();
+            this.btnServPCInfo = new MultiLineButton();
+            this.gbContainer = new GroupBox();
             this.numPadControl = new NumPad();
             this.lblGateway = new System.Windows.Forms.Label();
             this.lblSubnet = new System.Windows.Forms.Label();

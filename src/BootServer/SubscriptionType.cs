@@ -3,5 +3,5 @@ namespace DRAVEVIO.Robotics.BootServer
     /// <summary>
     /// Kinds of subscription that can be registered.
     /// </summary>
-    public enum SubscriptionType { NetScan, Connection, Filtered, RapidData }
+    public enum SubscriptionType { NetScan, Connection, Filtered, RapidData, UNIT }
 }

@@ -4,9 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics;
 using DRAVEVIO.Robotics.BootServer;
-using DRAVEVIO.Robotics.Core;
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.RobotStudio.Services.Rapid.Internal;
 using DRAVEVIO.Robotics.Tps.Resources;
 using System.Text;
 

@@ -1481,4 +1481,20 @@ namespace DRAVEVIO.Robotics.Dcl
             }
         }
 }
+
+    /// <summary>
+    /// Extension forms of ExceptionHelp.HandleException and GenerateException for the calling object.
+    /// </summary>
+    public static class ExceptionHelpExtensions
+    {
+        public static void HandleException(this object obj, string method, Exception exception)
+        {
+            ExceptionHelp.HandleException(obj, method, exception);
+        }
+
+        public static void GenerateException(this object obj, string method, Exception exception)
+        {
+            ExceptionHelp.GenerateException(obj, method, exception);
+        }
+    }
 }

@@ -50,11 +50,11 @@ namespace DRAVEVIO.Robotics.Diagnostics
         /// MemoryInfo
         /// </summary>
         /// <returns>CapacityInfo</returns>
-        public static DRAVEVIO.Robotics.Dcl.CapacityInfo GetMemoryInfo()
+        public static CapacityInfo GetMemoryInfo()
         {
             try
             {
-                Dcl.CapacityInfo memoryInfo;
+                CapacityInfo memoryInfo;
 
                 if(Environment.OSVersion.Platform == PlatformID.WinCE)
                 {
@@ -108,11 +108,11 @@ namespace DRAVEVIO.Robotics.Diagnostics
         /// DiskInfo
         /// </summary>
         /// <returns>CapacityInfo</returns>
-        public static DRAVEVIO.Robotics.Dcl.CapacityInfo GetDiskInfo()
+        public static CapacityInfo GetDiskInfo()
         {
             try
             {
-                Dcl.CapacityInfo diskInfo;
+                CapacityInfo diskInfo;
                 
                 if(Environment.OSVersion.Platform == PlatformID.WinCE)
                 {

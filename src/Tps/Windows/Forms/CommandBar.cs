@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Resources;
 using DRAVEVIO.Robotics.Diagnostics;
-using DRAVEVIO.Robotics.Windows.Handling;
-using DRAVEVIO.Robotics.Discovery;
 
 namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 {

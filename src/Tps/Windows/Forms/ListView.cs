@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.Resources;
 using DRAVEVIO.Robotics;
 using DRAVEVIO.Robotics.Tps;
-using DRAVEVIO.Robotics.Tps.Customization;
 
 namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 {
@@ -203,7 +202,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set CheckBoxes", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set CheckBoxes", e);
 				}
 			}
 		}
@@ -241,7 +240,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set View", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set View", e);
 				}
 			}
 		}
@@ -311,7 +310,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set LargeImageList", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set LargeImageList", e);
 				}
 			}
 		}
@@ -337,7 +336,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set SmallImageList", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set SmallImageList", e);
 				}
 			}
 		}
@@ -363,7 +362,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set SubItemsImageList", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set SubItemsImageList", e);
 				}
 			}
 		}
@@ -389,7 +388,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set ShowNumberOfItems", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set ShowNumberOfItems", e);
 				}
 			}
 		}
@@ -429,7 +428,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set Scrollable", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set Scrollable", e);
 				}
 			}
 		}
@@ -470,7 +469,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set MultiSelect", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set MultiSelect", e);
 				}
 			}
 		}
@@ -562,7 +561,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set SelectedIndex", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set SelectedIndex", e);
 				}
 			}
 		}
@@ -606,7 +605,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set ShowSelection", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set ShowSelection", e);
 				}
 			}
 		}
@@ -628,7 +627,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "get TopItem", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "get TopItem", e);
 				}
 				return null;
 			}
@@ -663,7 +662,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this,"set ForeColor", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this,"set ForeColor", e);
 				}
 			}
 		}
@@ -784,7 +783,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set ItemHeigth", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set ItemHeigth", e);
 				}
 			}
 		}
@@ -812,7 +811,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch(Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "get ColumnHeaderEnabled", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "get ColumnHeaderEnabled", e);
 				}
 				return false;
 			}
@@ -869,7 +868,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				}
 				catch (Exception e)
 				{
-					DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "set _currentScrollIndex", e);
+					DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "set _currentScrollIndex", e);
 				}
 			}
 		}
@@ -980,7 +979,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			}
 			catch (Exception e)
 			{
-				DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "ListView", e);
+				DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "ListView", e);
 			}
 		}
 		#endregion
@@ -1034,7 +1033,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			} 
 			catch (Exception e)
 			{
-				DRAVEVIO.Robotics.Tps.ExceptionHandler.HandleException(this,"Dispose", e);
+				DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.HandleException(this,"Dispose", e);
 			}
 		}
 		#endregion
@@ -1087,7 +1086,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			}
 			catch (Exception e)
 			{
-				DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this,"EnableScrollButtons", e);
+				DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this,"EnableScrollButtons", e);
 			}
 			return ScrollButtonState.None;
 		}
@@ -1123,7 +1122,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			}
 			catch (Exception e)
 			{
-				DRAVEVIO.Robotics.Tps.ExceptionHandler.GenerateException(this, "InitImages", e);
+				DRAVEVIO.Robotics.Tps.Windows.Forms.ExceptionHandler.GenerateException(this, "InitImages", e);
 			}
 		}
 

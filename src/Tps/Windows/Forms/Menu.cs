@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.ComponentModel;
-using DRAVEVIO.Robotics.Windows.Handling;
 
 namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 {

@@ -121,7 +121,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				_listView.BorderSize = 0;
 				_listView.ItemActivate += new System.EventHandler( _listView_ItemActivate );
 
-				Menu = new System.Windows.Forms.MainMenu();
+				Menu = new MainMenu();
 				MainPanel.Controls.Add( _listView );
 
 				ActionItemEnabled = true;
