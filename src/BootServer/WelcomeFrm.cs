@@ -273,7 +273,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			gbContainer.Location = new System.Drawing.Point(25, 12);
 			gbContainer.Name = "gbContainer";
 			gbContainer.Size = new System.Drawing.Size(590, 378);
-			gbContainer.Text = "";
+			gbContainer.Title = "";
 			// 
 			// lblUser
 			// 
@@ -489,6 +489,9 @@ namespace DRAVEVIO.Robotics.BootServer
 		{
 			try {
 				if (!_loginFrm.LoginAsDefaultUser ()) {
+					// BeginInvoke needs the window handle; the queued call runs once the message
+					// loop runs.
+					CreateHandle ();
 					EventHandler deleg = new EventHandler(OpenLoginForm);
 					this.BeginInvoke(deleg, new object[]{this, EventArgs.Empty});
 				}
