@@ -206,10 +206,10 @@ namespace DRAVEVIO.Robotics.BootServer
 				// missing value; either makes this block throw into the handler below. The image
 				// version is written first, so it can change even when the platform lookup fails.
 				Microsoft.Win32.RegistryKey LocalMach = Microsoft.Win32.Registry.LocalMachine;
-                Microsoft.Win32.RegistryKey registryKey = LocalMach.OpenSubKey("\\SxTPU\\ImageVersion"); 
+                Microsoft.Win32.RegistryKey registryKey = LocalMach.OpenSubKey("SxTPU\\ImageVersion"); 
 				lblImageVerText.Text = registryKey.GetValue("Version").ToString();
 
-                registryKey = LocalMach.OpenSubKey("\\Platform"); 
+                registryKey = LocalMach.OpenSubKey("Platform"); 
 				lblPlatformText.Text = registryKey.GetValue("Name").ToString(); 
 				lblPlatformversionText.Text = registryKey.GetValue("Version").ToString(); 
 			}

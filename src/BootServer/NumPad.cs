@@ -660,6 +660,8 @@ namespace DRAVEVIO.Robotics.BootServer
         /// </summary>
         public PadButton()
         {
+            // A tap must leave the focus, and so the pad's target, in the text box.
+            SetStyle(ControlStyles.Selectable, false);
         }
 
         /// <summary>

@@ -19,6 +19,7 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
         {
             Queue<Answer> queue = new Queue<Answer>(answers);
             HashSet<Form> seen = new HashSet<Form>();
+            Exception failure = null;
             foreach (Form f in Application.OpenForms) seen.Add(f);
             using (Timer timer = new Timer())
             {
@@ -31,7 +32,14 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
                         if (f.Visible && !seen.Contains(f) && queue.Peek().Type.IsInstanceOfType(f))
                         {
                             seen.Add(f);
-                            queue.Dequeue().Act(f);
+                            // Run from the message loop, not the tick: the timer does not tick
+                            // again until its handler returns, and the answer may open a dialog.
+                            Answer answer = queue.Dequeue();
+                            f.BeginInvoke(new MethodInvoker(() =>
+                            {
+                                try { answer.Act(f); }
+                                catch (Exception e) { failure = failure ?? e; f.DialogResult = DialogResult.Abort; }
+                            }));
                             return;
                         }
                     }
@@ -39,6 +47,7 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
                 timer.Start();
                 action();
             }
+            if (failure != null) throw new Exception("A dialog's answer failed", failure);
             return queue.Count;
         }
 
@@ -58,6 +67,14 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
             Type type = owner.GetType();
             while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic) == null) type = type.BaseType;
             return (T)type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        /// <summary>Taps a control with the mouse, as the pendant's touch screen does.</summary>
+        public static void Tap(Control c)
+        {
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (int msg in new[] { 0x0201, 0x0202 })
+                wndProc.Invoke(c, new object[] { Message.Create(c.Handle, msg, (IntPtr)(msg == 0x0201 ? 1 : 0), (IntPtr)0x00050005) });
         }
 
         public static void Click(object owner, string field)
