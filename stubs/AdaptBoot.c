@@ -263,6 +263,9 @@ static void make_parents(const char *path)
 static HR copy_file(const char *src, const char *dst)
 {
     char delay[32];
+    /* copy.delay.ms: how long the controller link takes for one file; Abort ends the wait */
+    int ms = atoi(setting("copy.delay.ms", delay, sizeof delay, "0"));
+    for (int waited = 0; !aborting && waited < ms; waited += 10) usleep(10000);
     if (aborting) return fail(E_ABORT, "Transfer aborted%s", "");
     FILE *in = fopen(src, "rb");
     if (!in) return fail(ROB_E_REMOTE_FILE_NOT_FOUND, "File not found '%s'", src);
@@ -276,9 +279,6 @@ static HR copy_file(const char *src, const char *dst)
         if (fwrite(buf, 1, n, out) != n) { hr = fail(ROB_E_GENERAL_FILE_ERROR, "Cannot write '%s'", dst); break; }
     fclose(in);
     fclose(out);
-    /* copy.delay.ms: how long the controller link takes for one file */
-    int ms = atoi(setting("copy.delay.ms", delay, sizeof delay, "0"));
-    if (ms > 0) usleep(ms * 1000);
     return hr;
 }
 

@@ -82,5 +82,68 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
             Assert.True(File.Exists(Path.Combine(Sandbox.Root, "hd0a/MySystem/system_manifest.xml")));
             Assert.Contains("MySystem", Common.Controller.GetSystemNames());
         }
+   
+        [Fact]
+        public void CancelDuringTheCopyStopsItAndClearsTheInbox()
+        {
+            Sandbox.Fresh();
+            File.AppendAllText(Path.Combine(Sandbox.Root, "controller.ini"), "copy.delay.ms=1500\n");
+            Assert.Equal(0, Install(Continue, Answer.On<InstallSystemSelectPath>(f =>
+            {
+                Browse(f, "/bd0", "MyPackage", "MySystem");
+                Ui.Click(f, "btnOK");
+            }), Answer.On<InstallSystemCopyFiles>(f =>
+            {
+                Ui.Until(() => Ui.Get<Label>(f, "lblSteps").Text.StartsWith("Copying"));
+                Ui.Click(f, "btnCancel");
+            }), Answer.On<MessageFrm>(m =>
+            {
+                Assert.Equal("Do you want to cancel the installation process?", m.Summary);
+                Ui.Click(m, "btnOK");
+            })));
+            Assert.False(Directory.Exists(Path.Combine(Sandbox.Root, "hd0a/MySystem")));
+            Assert.False(Directory.Exists(Path.Combine(Sandbox.Root, "hd0a/inbox")));
+        }
+
+        [Fact]
+        public void BootApplicationVersionIsCheckedAgainstTheController()
+        {
+            Sandbox.Fresh();
+            Setting("bootapp.version=1.0.0", "bootapp.version=2.0.0");
+            string summary = null;
+            Assert.Equal(0, Install(Continue, Answer.On<InstallSystemSelectPath>(f => Browse(f, "/bd0", "MyPackage")),
+                Answer.On<MessageFrm>(m => { summary = m.Summary; Ui.Click(m, "btnOK"); })));
+            Assert.StartsWith("There is mismatch between Boot Application version", summary);
+
+            Setting("bootapp.version=2.0.0", "bootapp.version=1.0.0");
+            string package = Path.Combine(Sandbox.Root, "bd0/MyPackage");
+            File.WriteAllText(Path.Combine(package, "installationpackage_manifest.xml"),
+                File.ReadAllText(Path.Combine(package, "installationpackage_manifest.xml")).Replace("1.0.0", "1.1.0"));
+            Directory.CreateDirectory(Path.Combine(package, "BootServerUpgrade"));
+            File.WriteAllText(Path.Combine(package, "BootServerUpgrade/bootapp.bin"), "new boot application");
+            Install(Continue, Answer.On<InstallSystemSelectPath>(f =>
+            {
+                Browse(f, "/bd0", "MyPackage");
+                Ui.Click(f, "btnCancel");
+            }), Answer.On<MessageFrm>(m => { Assert.Equal("Boot Application Upgrade", m.Title); Ui.Click(m, "btnOK"); }));
+            Assert.Equal("/hd0a/inbox/BootServerUpgrade", Sandbox.State("bootapp.upgrade"));
+            Assert.True(File.Exists(Path.Combine(Sandbox.Root, "hd0a/inbox/BootServerUpgrade/bootapp.bin")));
+        }
+
+        [Fact]
+        public void RejectedPackageShowsTheRejection()
+        {
+            Sandbox.Fresh();
+            string manifest = Path.Combine(Sandbox.Root, "bd0/MyPackage/installationpackage_manifest.xml");
+            File.WriteAllText(manifest, File.ReadAllText(manifest).Replace(">system_manifest.xml<", ">readme.txt<"));
+            string summary = null;
+            Assert.Equal(0, Install(Continue, Answer.On<InstallSystemSelectPath>(f =>
+            {
+                Browse(f, "/bd0", "MyPackage", "MySystem");
+                Ui.Click(f, "btnOK");
+            }), Answer.On<MessageFrm>(m => { summary = m.Summary; Ui.Click(m, "btnCancel"); })));
+            Assert.Equal("The installation package was rejected by the controller.", summary);
+            Assert.False(Directory.Exists(Path.Combine(Sandbox.Root, "hd0a/MySystem")));
+        }
     }
 }
