@@ -619,12 +619,14 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 		{
 			if(Environment.OSVersion.Platform != PlatformID.WinCE)
 			{
-				// A device context for the whole screen is fetched only to read its DPI.
-				Graphics graphics = Graphics.FromHdc(GetDC(IntPtr.Zero));
-				// Scales the requested size by 96 over the screen's horizontal DPI, so a 12-point
-				// font on a 120 DPI screen becomes 12 * 96 / 120 = 9.6 points. On Windows CE the
-				// size is passed through unchanged.
-				emSize = (emSize * (int)96) / graphics.DpiX;
+				// Graphics for the whole screen, fetched only to read its DPI.
+				using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+				{
+					// Scales the requested size by 96 over the screen's horizontal DPI, so a 12-point
+					// font on a 120 DPI screen becomes 12 * 96 / 120 = 9.6 points. On Windows CE the
+					// size is passed through unchanged.
+					emSize = (emSize * (int)96) / graphics.DpiX;
+				}
 			}
 
 			return new Font(name, emSize, style);

@@ -1825,6 +1825,12 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
 		private void StretchImage(Graphics g, Image image, Rectangle rect)
 		{
+			// Off Windows CE, System.Drawing stretches the image into the rectangle itself.
+			if (Environment.OSVersion.Platform != PlatformID.WinCE)
+			{
+				g.DrawImage(image, rect, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
+				return;
+			}
 			using (Graphics gSrc = Graphics.FromImage(image))
 			{
 				IntPtr hdcDest = g.GetHdc();
@@ -1832,31 +1838,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
 				try
 				{
-					// The desktop branch selects a GDI copy of the bitmap into a memory DC and
-					// stretches from there.
-					if (Environment.OSVersion.Platform == PlatformID.WinCE)
-					{
-						// When running on top of .NET CE use the coredll StretchBlt function (GDI.dll is not available)
-						StretchBltCE(hdcDest, rect.X, rect.Y, rect.Width, rect.Height, hdcSrc, 0, 0, image.Width, image.Height, (uint)SRCCOPY);
-					}
-					else
-					{
-						Bitmap bmp = (Bitmap)image;
-												
-						IntPtr hBmp = bmp.GetHbitmap();
-						IntPtr hdcMem = CreateCompatibleDC(hdcSrc);
-						IntPtr oldObj = SelectObject(hdcMem, hBmp);
-						
-						StretchBlt(hdcDest, rect.X, rect.Y, rect.Width, rect.Height, hdcMem, 0, 0, image.Width, image.Height, (uint)SRCCOPY);
-
-						// cleanup
-						IntPtr oldObj2 = SelectObject(hdcMem, oldObj);
-						// SelectObject hands back hBmp here, so this frees the HBITMAP created by
-						// GetHbitmap. The memory DC is deleted only after the bitmap is
-						// deselected.
-						DeleteObject(oldObj2);
-						DeleteDC(hdcMem);
-					} 
+					// When running on top of .NET CE use the coredll StretchBlt function (GDI.dll is not available)
+					StretchBltCE(hdcDest, rect.X, rect.Y, rect.Width, rect.Height, hdcSrc, 0, 0, image.Width, image.Height, (uint)SRCCOPY);
 				}
 				finally
 				{

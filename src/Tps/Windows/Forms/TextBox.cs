@@ -1548,21 +1548,22 @@ namespace  DRAVEVIO.Robotics.Tps.Windows.Forms
                 // width of 9.6 give W = 42.
                 int W = (int)(sizef1.Width + this._sizeOfOneChar.Width) + 2;
                 System.IntPtr hBmp = System.IntPtr.Zero;
-                // Windows CE exports these GDI functions from coredll.dll and desktop Windows from
-                // gdi32.dll, so the platform check picks the matching import.
+                System.Drawing.Bitmap bmp;
+                // Windows CE makes the scratch bitmap with the GDI functions of coredll.dll;
+                // elsewhere it is a managed bitmap, so no device context is taken.
                 if (System.Environment.OSVersion.Platform == PlatformID.WinCE)
+                {
                     hBmp = CreateCompatibleBitmapCE(t_gx.GetHdc(), W, (int)sizef1.Height);
+                    // FromHbitmap copies the GDI bitmap, so the handle can be deleted just below while
+                    // bmp stays usable.
+                    bmp = System.Drawing.Image.FromHbitmap(hBmp);
+                }
                 else
-                    hBmp = CreateCompatibleBitmap(t_gx.GetHdc(), W, (int)sizef1.Height);
-                // FromHbitmap copies the GDI bitmap, so the handle can be deleted just below while
-                // bmp stays usable.
-                System.Drawing.Bitmap bmp = System.Drawing.Image.FromHbitmap(hBmp);
+                    bmp = new System.Drawing.Bitmap(W, (int)sizef1.Height);
 
                 System.Drawing.Graphics gx = System.Drawing.Graphics.FromImage(bmp);
                 if (System.Environment.OSVersion.Platform == PlatformID.WinCE)
                     DeleteObjectCE(hBmp);
-                else
-                    DeleteObject(hBmp);
                 float width = W - this._widthOfBar;
 
                 if (gx != null)
@@ -1586,6 +1587,7 @@ namespace  DRAVEVIO.Robotics.Tps.Windows.Forms
                             break;
                     }
                 }
+                gx.Dispose();
                 bmp.Dispose();
                 t_gx.Dispose();
                 return width + 1.0f - spaceFontHead;
