@@ -1599,6 +1599,9 @@ namespace  DRAVEVIO.Robotics.Tps.Windows.Forms
         {
             try
             {
+                // The measuring bitmap is one character wider than the text, so that size must
+                // be known first; OnPaint measures it only later.
+                _sizeOfOneChar = _gxOffScreen.MeasureString("A", this.Font);
                 float width1 = this.MeasureDisplayStringWidth(BAR, this.Font);
                 float width2 = this.MeasureDisplayStringWidth(BAR + BAR, this.Font);
                 // Measuring "U" draws "UU" and measuring "UU" draws "UUU", so the difference is
