@@ -63,8 +63,8 @@ namespace DRAVEVIO.Robotics.BootServer
 
         /// <summary>
         /// The background work starts in the constructor, before the form is shown. Because of
-        /// this, the worker's BeginInvoke and Invoke calls need the window handle to exist when
-        /// they run.
+        /// this, the window handle that the worker's BeginInvoke and Invoke calls need is created
+        /// first.
         /// </summary>
         public InstallSystemCopyFiles()
         {
@@ -72,6 +72,7 @@ namespace DRAVEVIO.Robotics.BootServer
 
             CreateTimer();
 
+            CreateHandle();
             OnContinueClick(this, EventArgs.Empty);
         }
 
