@@ -215,13 +215,13 @@ static int expand(const char *in, char *out, size_t n)
 
 /* Maps a controller path ("\hd0a\x", "ctrl:/HD0A//x/", "(HOME$)/x") to a host path under the
  * controller folder; each existing component is matched without regard to case. */
-static HR map_path(const wch *remote, char *out)
+static HR map_path8(const char *remote, char *out)
 {
-    char *s = u8(remote), exp[PATHMAX], *p = s;
-    if (!root()) { free(s); return fail(ROB_E_CONNECT, "BOOTSERVER_CONTROLLER is not set%s", ""); }
+    char exp[PATHMAX];
+    const char *p = remote;
+    if (!root()) return fail(ROB_E_CONNECT, "BOOTSERVER_CONTROLLER is not set%s", "");
     if (!strncasecmp(p, "ctrl:", 5)) p += 5;
-    if (!expand(p, exp, sizeof exp)) { free(s); return fail(ROB_E_INVALIDPATH, "Unknown variable in path", NULL); }
-    free(s);
+    if (!expand(p, exp, sizeof exp)) return fail(ROB_E_INVALIDPATH, "Unknown variable in path", NULL);
     for (char *c = exp; *c; c++) if (*c == '\\') *c = '/';
     if (exp[0] != '/') return fail(ROB_E_INVALIDPATH, "Invalid path '%s'", exp);
     size_t o = snprintf(out, PATHMAX, "%s", root());
@@ -245,6 +245,14 @@ static HR map_path(const wch *remote, char *out)
         o += snprintf(out + o, PATHMAX - o, "/%s", name);
     }
     return S_OK;
+}
+
+static HR map_path(const wch *remote, char *out)
+{
+    char *s = u8(remote);
+    HR hr = map_path8(s, out);
+    free(s);
+    return hr;
 }
 
 static int is_dir(const char *p) { struct stat st; return stat(p, &st) == 0 && S_ISDIR(st.st_mode); }
@@ -509,9 +517,7 @@ static HR get_cmd(const char *prop, const char *args, char *out, size_t n)
     else if (!strcmp(prop, "InboxVersion"))
         snprintf(out, n, "-Version %s", setting("bootapp.version", v, sizeof v, "1.0.0"));
     else if (!strcmp(prop, "InboxState") || !strcmp(prop, "InboxIsBusy")) {
-        wch *w16 = u16(setting("inbox", x, sizeof x, "/" DISK "/inbox"), NULL);
-        HR hr = map_path(w16, v);
-        free(w16);
+        HR hr = map_path8(setting("inbox", x, sizeof x, "/" DISK "/inbox"), v);
         if (hr < 0) return hr;
         int items = 0;
         DIR *d = opendir(v);
@@ -620,9 +626,7 @@ static HR set_cmd(const char *prop, const char *args, char *out, size_t n)
         pthread_mutex_unlock(&mu);
     } else if (!strcmp(prop, "InboxUpgradeBootServer") || !strcmp(prop, "InboxPreInstallCheck")) {
         arg(args, "path", x, sizeof x);
-        wch *w16 = u16(x, NULL);
-        HR hr = map_path(w16, v);
-        free(w16);
+        HR hr = map_path8(x, v);
         if (hr < 0) return hr;
         if (!is_dir(v)) return fail(SYS_CTRL_E_DIR_NOT_EXIST, "Directory not found '%s'", x);
         if (!strcmp(prop, "InboxUpgradeBootServer")) {
@@ -643,9 +647,7 @@ static HR set_cmd(const char *prop, const char *args, char *out, size_t n)
         arg(args, "system_path", w, sizeof w);
         arg(args, "dp_pkg_root", x, sizeof x);
         snprintf(src, sizeof src, "%s/%s", x, w);
-        wch *w16 = u16(src, NULL);
-        HR hr = map_path(w16, v);
-        free(w16);
+        HR hr = map_path8(src, v);
         if (hr < 0) return hr;
         snprintf(x, sizeof x, "%s/system_manifest.xml", v);
         if (!xml_attr(x, "System", "name", name, sizeof name)) return fail(SYS_CTRL_E_REJECT, "No system manifest in '%s'", src);
@@ -660,13 +662,19 @@ static HR set_cmd(const char *prop, const char *args, char *out, size_t n)
 
 /* ---------- exports: controller ---------- */
 
+static int32_t new_handle(void)
+{
+    pthread_mutex_lock(&mu);
+    int32_t h = next_handle++;
+    pthread_mutex_unlock(&mu);
+    return h;
+}
+
 HR AdaptControllerConnect(const wch *url, int32_t *client, uint32_t *netId, int32_t *ctrlType, int32_t *bootLevel)
 {
     (void)url;
     if (!root() || !is_dir(root())) return fail(ROB_E_CONNECT, "No controller folder: set BOOTSERVER_CONTROLLER%s", "");
-    pthread_mutex_lock(&mu);
-    *client = next_handle++;
-    pthread_mutex_unlock(&mu);
+    *client = new_handle();
     *netId = net_id();
     *ctrlType = 1; /* RC */
     *bootLevel = 2; /* Bootserver */
@@ -745,9 +753,7 @@ HR AdaptCmdConnect(const wch *url, uint32_t clientId, int32_t *client)
 {
     (void)url; (void)clientId;
     if (!root()) return fail(ROB_E_CONNECT, "No controller folder: set BOOTSERVER_CONTROLLER%s", "");
-    pthread_mutex_lock(&mu);
-    *client = next_handle++;
-    pthread_mutex_unlock(&mu);
+    *client = new_handle();
     return S_OK;
 }
 
@@ -780,9 +786,7 @@ HR AdaptFileSystemConnect(const wch *url, uint32_t clientId, int32_t *client)
 {
     (void)url; (void)clientId;
     if (!root()) return fail(ROB_E_CONNECT, "No controller folder%s", "");
-    pthread_mutex_lock(&mu);
-    *client = next_handle++;
-    pthread_mutex_unlock(&mu);
+    *client = new_handle();
     return S_OK;
 }
 

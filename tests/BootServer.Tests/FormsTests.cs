@@ -153,8 +153,7 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
             }));
             Assert.Equal("I_START", Sandbox.State("restart"));
 
-            File.WriteAllText(Path.Combine(Sandbox.Root, "controller.ini"),
-                File.ReadAllText(Path.Combine(Sandbox.Root, "controller.ini")).Replace("selected=SysA", "selected=SysB"));
+            Sandbox.Setting("selected=SysA", "selected=SysB");
             FromWelcome("btnRestartController", Answer.On<RestartControllerForm>(f =>
             {
                 Assert.False(Ui.Get<CheckBox>(f, "cbResetSystem").Visible);

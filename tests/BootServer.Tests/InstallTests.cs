@@ -29,12 +29,6 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
             foreach (string item in items) Files(f).SelectedItem = item;
         }
 
-        private static void Setting(string from, string to)
-        {
-            string ini = Path.Combine(Sandbox.Root, "controller.ini");
-            File.WriteAllText(ini, File.ReadAllText(ini).Replace(from, to));
-        }
-
         private static readonly Answer Continue = Answer.Tap<MessageFrm>("btnOK");
 
         [Fact]
@@ -109,13 +103,13 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
         public void BootApplicationVersionIsCheckedAgainstTheController()
         {
             Sandbox.Fresh();
-            Setting("bootapp.version=1.0.0", "bootapp.version=2.0.0");
+            Sandbox.Setting("bootapp.version=1.0.0", "bootapp.version=2.0.0");
             string summary = null;
             Assert.Equal(0, Install(Continue, Answer.On<InstallSystemSelectPath>(f => Browse(f, "/bd0", "MyPackage")),
                 Answer.On<MessageFrm>(m => { summary = m.Summary; Ui.Click(m, "btnOK"); })));
             Assert.StartsWith("There is mismatch between Boot Application version", summary);
 
-            Setting("bootapp.version=2.0.0", "bootapp.version=1.0.0");
+            Sandbox.Setting("bootapp.version=2.0.0", "bootapp.version=1.0.0");
             string package = Path.Combine(Sandbox.Root, "bd0/MyPackage");
             File.WriteAllText(Path.Combine(package, "installationpackage_manifest.xml"),
                 File.ReadAllText(Path.Combine(package, "installationpackage_manifest.xml")).Replace("1.0.0", "1.1.0"));

@@ -28,6 +28,13 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
             return Root;
         }
 
+        /// <summary>Edits the stand-in's settings and state file.</summary>
+        public static void Setting(string from, string to)
+        {
+            string ini = Path.Combine(Root, "controller.ini");
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace(from, to));
+        }
+
         /// <summary>The value of a key in the stand-in's settings and state file.</summary>
         public static string State(string key)
         {

@@ -64,8 +64,7 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
         public void RefusedDefaultLogonOpensTheLoginDialog()
         {
             Sandbox.Fresh();
-            File.WriteAllText(Path.Combine(Sandbox.Root, "controller.ini"),
-                File.ReadAllText(Path.Combine(Sandbox.Root, "controller.ini")).Replace("Default User;robotics", "Default User;changed"));
+            Sandbox.Setting("Default User;robotics", "Default User;changed");
             using (WelcomeFrm welcome = new WelcomeFrm())
             {
                 welcome.Show();
