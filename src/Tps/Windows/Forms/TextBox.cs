@@ -1570,7 +1570,7 @@ namespace  DRAVEVIO.Robotics.Tps.Windows.Forms
                 {
                     gx.Clear(Color.White);
                     this._solidBrush.Color = Color.Black;
-                    System.Drawing.RectangleF rect = new System.Drawing.RectangleF(0, 0, sizef1.Width + this._sizeOfOneChar.Width, sizef1.Height);
+                    System.Drawing.RectangleF rect = new System.Drawing.RectangleF(0, 0, W, sizef1.Height);
                     // BAR is drawn after the text, so the rightmost dark pixel belongs to the bar
                     // and not to the text. Subtracting _widthOfBar then leaves the text's own
                     // drawn width, including any trailing spaces.
