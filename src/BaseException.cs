@@ -224,7 +224,7 @@ namespace DRAVEVIO.Robotics
 					IntPtr hresText = new IntPtr(0);
 					AdtConvertHResToText(HResult, ref hresText, 1);
 					// A zero pointer means no text came back, and it must not be freed.
-					if (hresText.ToInt32() != 0)
+					if (hresText != IntPtr.Zero)
 					{	
 						// The returned text is copied into a managed string before the native
 						// buffer is released, so the copy survives the free.

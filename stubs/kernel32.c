@@ -18,7 +18,7 @@ typedef struct {
     uint32_t th32ModuleID, cntThreads, th32ParentProcessID;
     int32_t pcPriClassBase;
     uint32_t dwFlags;
-    char szExeFile[256];
+    char szExeFile[260]; /* MAX_PATH */
 } PROCESSENTRY32;
 
 typedef struct {

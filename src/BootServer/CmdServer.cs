@@ -27,9 +27,6 @@ namespace DRAVEVIO.Robotics.BootServer
             System.Threading.Monitor.Enter(_lockObj);
             try
             {
-                // Incremented before the instance lookup, so a constructor that throws still
-                // leaves the count raised.
-                _noOfInstances++;
                 if (_wr_cmdServer == null)
                 {
                     cmdServer = new CmdServer();
@@ -46,6 +43,9 @@ namespace DRAVEVIO.Robotics.BootServer
                         _wr_cmdServer = new System.WeakReference(cmdServer);
                     }
                 }
+                // Incremented after the instance lookup, so a constructor that throws leaves the
+                // count as it was.
+                _noOfInstances++;
             }
             finally
             {
@@ -89,9 +89,11 @@ namespace DRAVEVIO.Robotics.BootServer
                 ExceptionHelp.GenerateException("CmdServer.cs", "CmdServer", e);
             }
             // Checked outside the try so the failure code is turned into an error even when
-            // AdtConnect itself did not throw.
+            // AdtConnect itself did not throw. The failed instance is not finalized, so it never
+            // counts down the instances that did connect.
             if (hRes < 0)
             {
+                GC.SuppressFinalize(this);
                 ExceptionHelp.GenerateException("CmdServer.cs", "CmdServer", (ReturnCodeRobAPI)hRes, new ReturnCodeRobAPI[] { ReturnCodeRobAPI.SYS_CTRL_E_FAIL },
                                                 AdaptCmdServer.GetLastErrorGeneral(hRes));
             }
@@ -182,7 +184,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 hRes = AdaptCmdServer.SendCmd(_clientId, Cmd, Url, Property, Arg, ref refPtr);
                 if (hRes >= 0)
                 {
-                    if (refPtr.ToInt32() != 0)
+                    if (refPtr != IntPtr.Zero)
                     {
                         // The returned string is owned by the native side, so it is copied first
                         // and then handed back through FreeString.

@@ -238,9 +238,16 @@ namespace DRAVEVIO.Robotics.BootServer
 			}
 
             // This runs after the catch blocks, so a failed Connect raises an exception built from
-            // the native return code and its last-error text.
+            // the native return code and its last-error text. The failed instance is no longer
+            // counted, and it is marked disposed so that neither Dispose nor the finalizer counts
+            // it down again; the next instance connects.
             if (retError < 0)
             {
+                lock (_lockRefCountObj)
+                {
+                    _noOfInstances--;
+                }
+                base.Dispose(true);
 
                 ExceptionHelp.GenerateException("Controller.cs", "Controller", (ReturnCodeRobAPI) (uint) retError, null,
                                                 AdaptController.GetLastErrorGeneral(
@@ -880,6 +887,14 @@ namespace DRAVEVIO.Robotics.BootServer
 									_evtConnection = null;
 								}
 
+								// The NetScan listeners went with the event server, so the next
+								// instance's first listener subscribes again.
+								lock(_lockNetConnection)
+								{
+									_subNetscan = null;
+									_evtNetConnection = null;
+								}
+
 								DclBase.ClientID = 0;
 
 								// Automatic logoff runs only on an explicit Dispose, and only when
@@ -1088,17 +1103,20 @@ namespace DRAVEVIO.Robotics.BootServer
                 catch (GeneralException excg)
                 {
                     // This specific HResult is treated as "no system selected" and yields an empty
-                    // name. Any other GeneralException also leaves the result empty, because it is
-                    // caught without being rethrown.
+                    // name. Any other GeneralException is rethrown to the handler below.
                     if (excg.HResult == -1073445883)
                     {
                         strXmlResult = string.Empty;
                     }
+                    else
+                    {
+                        throw;
+                    }
                 }
 
-                // The reply is "-Name X". The first 6 characters are dropped. The length must be
-                // greater than 7, so a reply of exactly 7 characters is treated as no selection.
-                if (!string.IsNullOrEmpty(strXmlResult) && strXmlResult.Length > 7)
+                // The reply is "-Name X". The first 6 characters are dropped, so a name of one
+                // character is read too.
+                if (!string.IsNullOrEmpty(strXmlResult) && strXmlResult.Length > 6)
                 {
                     systemName = strXmlResult.Substring(6);
                 }
@@ -1708,7 +1726,7 @@ namespace DRAVEVIO.Robotics.BootServer
                         version.Minor = XmlAttributeReader.GetString(reader);
 
                         reader.ReadToFollowing("Build");
-                        version.Revision = XmlAttributeReader.GetString(reader);
+                        version.Build = XmlAttributeReader.GetString(reader);
 
                         reader.ReadToFollowing("Revision");
                         version.Revision = XmlAttributeReader.GetString(reader);

@@ -494,7 +494,7 @@ namespace DRAVEVIO.Robotics.BootServer
         /// <summary>
         /// Lock object for event subscription list access.
         /// </summary>
-        private static object _lockSubList = null;
+        private static object _lockSubList = new object();
 
         //---------------------------
         /// <summary>
@@ -562,7 +562,7 @@ namespace DRAVEVIO.Robotics.BootServer
         /// </summary>
         private static Thread _wThread;
 
-        private static object _lockObj = null;
+        private static object _lockObj = new object();
 
         #endregion
 
@@ -668,8 +668,8 @@ namespace DRAVEVIO.Robotics.BootServer
         {
             EventServer eventServer = null;
 
-            // The lock objects are created lazily and outside any lock. Two threads making the
-            // first call together could each create their own object.
+            // The lock objects are created with the class, so every thread locks the same ones
+            // and these checks find them set.
             if (_lockObj == null)
             {
                 _lockObj = new object();
@@ -683,10 +683,6 @@ namespace DRAVEVIO.Robotics.BootServer
             
             lock(_lockObj)
             {
-                // Every call counts as one owner, even when it gets back the existing server. Each
-                // returned reference must be disposed once, or the shared connection is never
-                // released.
-                _noOfInstances++;
                 // Only a weak reference is kept. Once no caller holds the server, it can be
                 // collected and the next call builds a fresh one.
                 if (_wr_eventServer == null)
@@ -700,13 +696,20 @@ namespace DRAVEVIO.Robotics.BootServer
                     eventServer = _wr_eventServer.Target as EventServer;
                     if (eventServer == null)
                     {
-                        // No, create a new event server.
+                        // No, so its owners are gone too: the count starts again. Create a new
+                        // event server.
+                        _noOfInstances = 0;
                         eventServer = new EventServer();
                         // Regenerate the weak reference.
                         _wr_eventServer = new WeakReference(eventServer); 
                     }
                     // Else the event server already exists and is returned
                 }
+                // Every call counts as one owner, even when it gets back the existing server. Each
+                // returned reference must be disposed once, or the shared connection is never
+                // released. It is counted after the lookup, so a constructor that throws leaves
+                // the count as it was.
+                _noOfInstances++;
             }
             return eventServer;
         }
@@ -755,10 +758,13 @@ namespace DRAVEVIO.Robotics.BootServer
 			{
 			    ExceptionHelp.GenerateException(this, "EventServer", e);
 			}
+            // A failed instance is not finalized, so it never counts down the connected ones. No
+            // client exists yet, so the error text is the general one.
             if (hRes < 0)
             {               
+                GC.SuppressFinalize(this);
                 ExceptionHelp.GenerateException(this, "EventServer", (ReturnCodeRobAPI)(uint)hRes,
-                    null, AdaptEvent.GetLastError(_client, hRes));
+                    null, AdaptEvent.GetLastErrorGeneral(hRes));
             }
         }
 
@@ -780,6 +786,10 @@ namespace DRAVEVIO.Robotics.BootServer
                     {
                         lock(_lockObj)
                         {
+                            // A finalized server that a newer live one has replaced leaves the
+                            // count and the shared connection to that one.
+                            if (!disposing && _wr_eventServer != null && _wr_eventServer.Target != null)
+                                return;
                             _noOfInstances--;
                             // On the finalizer path, where disposing is false, the count is forced
                             // to 0. This tears everything down even if other owners remain,
@@ -917,7 +927,11 @@ namespace DRAVEVIO.Robotics.BootServer
         {
             get
             {
-                return _userdef++;
+                // Taken under the lock, so subscribers on two threads never get the same id.
+                lock (_lockSubList)
+                {
+                    return _userdef++;
+                }
             }
         }
         #endregion 
@@ -967,7 +981,8 @@ namespace DRAVEVIO.Robotics.BootServer
                     _bContinue = false;
                     // EndWait breaks the listener out of a pending WaitForEvent, so it sees
                     // _bContinue without waiting out the 10 s timeout. The thread is not joined,
-                    // so it may still be running when this method returns.
+                    // so it may still be running when this method returns; it leaves its loop
+                    // even if a new listener has set _bContinue again.
                     AdaptEvent.EndWait(_client);
                     _wThread = null;
 				}
@@ -1354,8 +1369,8 @@ namespace DRAVEVIO.Robotics.BootServer
         /// </summary>
         private void GetEvents()
         {
-            // Receive events until closed.
-            while (_bContinue)
+            // Receive events until closed, or until a newer listener thread has replaced this one.
+            while (_bContinue && _wThread == Thread.CurrentThread)
             {
                 try
                 {
@@ -1389,7 +1404,7 @@ namespace DRAVEVIO.Robotics.BootServer
                         if( status >= 0 )
                         {
                             // Copy event data to string
-                            if (refData.ToInt32() != 0)
+                            if (refData != IntPtr.Zero)
                             {
                                 // The length-limited read copies exactly len characters. Any
                                 // trailing NULs or line breaks inside that length are then trimmed
@@ -1421,7 +1436,7 @@ namespace DRAVEVIO.Robotics.BootServer
                         else // An error has occurred:
                         {
                             // Copy event data to string
-                            if (refData.ToInt32() != 0)
+                            if (refData != IntPtr.Zero)
                             {
                                 // In the error branch the text is read up to the first NUL rather
                                 // than by len. It is not passed on, because the error message is

@@ -202,7 +202,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 {
                     // A success code can still come with a null pointer. In that case the result
                     // stays empty. A returned string is copied, then freed by the native library.
-                    if (ptrCurDir.ToInt32() != 0)
+                    if (ptrCurDir != IntPtr.Zero)
                     {
                         // if (condition) to make checking of return value work
                         // (with NULL return value it crashes - not our choice)
@@ -690,17 +690,16 @@ namespace DRAVEVIO.Robotics.BootServer
                 if (StorageDeviceList != null)
                 {
                     string path = name.ToLower();
-                    // The list order matters. The first entry whose name trimmed of '/' is "pc:"
-                    // decides the answer from its Show flag and stops the search, whatever name
-                    // was asked for. Only entries before it are compared with the name.
+                    // The first entry whose name trimmed of '/' is the name asked for decides.
+                    // For "pc:" the answer is that entry's Show flag; any other device is there.
                     foreach (StorageDeviceInfo info in StorageDeviceList)
                     {
-                        if (info.Name.TrimEnd(new char[] { '/' }).ToLower() == "pc:" && info.Show == true)
+                        if (info.Name.TrimEnd(new char[] { '/' }).ToLower() == "pc:" && path == "pc:" && info.Show == true)
                         {
                             bOk = true;
                             break;
                         }
-                        else if (info.Name.TrimEnd(new char[] { '/' }).ToLower() == "pc:" && info.Show == false)
+                        else if (info.Name.TrimEnd(new char[] { '/' }).ToLower() == "pc:" && path == "pc:" && info.Show == false)
                         {
                             bOk = false;
                             break;
@@ -1208,12 +1207,12 @@ namespace DRAVEVIO.Robotics.BootServer
                         if (IsCtrlPath(srcPath))
                         {
                             // The controller file is fetched to the temporary file first, and only
-                            // moved to the destination if the fetch succeeded.
+                            // copied over the destination if the fetch succeeded.
                             hr = AdaptFileSystem.AdtGetFile((int)_clientId, srcPath, p);	// get file (to "tempFile")
                             if (hr >= 0)
                             {
-                                // move from temp file to detsination dir (on TPC).
-                                System.IO.File.Move(p, destPath);
+                                // copy from temp file to detsination dir (on TPC), overwriting it.
+                                System.IO.File.Copy(p, destPath, true);
                                 System.IO.File.Delete(p);
                             }
                         }
@@ -1840,7 +1839,8 @@ namespace DRAVEVIO.Robotics.BootServer
                             // the current directory.
                             if (filter != string.Empty && filter == path)
                             {
-                                int indexOfSlash = path.LastIndexOf('/');
+                                // A device name such as "pc:" has no slash; it is read from its start.
+                                int indexOfSlash = Math.Max(path.LastIndexOf('/'), 0);
                                 int lengthOfFIlter = path.Length - indexOfSlash;
                                 if (path.Substring(indexOfSlash, lengthOfFIlter).IndexOf('.') >= 0 || path.Substring(indexOfSlash, lengthOfFIlter).IndexOf('*') >= 0)
                                 {
@@ -2069,9 +2069,8 @@ namespace DRAVEVIO.Robotics.BootServer
                 }
                 else
                 {
-                    // The first four characters of the stored path are dropped before the local
-                    // lookup.
-                    string sDir = fileInfo.Path.Substring(4);
+                    // A USB path is a local path, looked up as it stands.
+                    string sDir = fileInfo.Path;
                     DirectoryInfo info2 = new DirectoryInfo(sDir);
                     if (info2.Exists)
                     {

@@ -411,9 +411,9 @@ namespace DRAVEVIO.Robotics.BootServer
         {
             try
             {
-                // Entries of the same type are compared by name alone, using the current culture
-                // and ignoring case, so "Boot" and "boot" compare equal.
-                if (x.Type == y.Type)
+                // Directories, and all other entries among themselves, are compared by name alone,
+                // using the current culture and ignoring case, so "Boot" and "boot" compare equal.
+                if ((x.Type == FileType.Directory) == (y.Type == FileType.Directory))
                 {
                     CaseInsensitiveComparer ci= new CaseInsensitiveComparer();
                     return ci.Compare(x.Name, y.Name);

@@ -27,6 +27,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			set
 			{
 				_text = value;
+				_dirty = true;
 				this.Invalidate();
 			}
 		}
@@ -42,6 +43,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			set 
 			{ 
 				_font = value;
+				_dirty = true;
 				Invalidate();
 			}
 		}
@@ -61,7 +63,7 @@ namespace DRAVEVIO.Robotics.BootServer
 		private bool _dirty = true;
 		/// <summary>
 		/// Cached rendering of the frame. It is redrawn only when the control is resized or when
-		/// _dirty is set, so Title and Font changes alone reuse the cached image.
+		/// _dirty is set, as Title and Font changes do.
 		/// </summary>
 		private Bitmap _bitmapDlbBuf;
 
@@ -194,8 +196,7 @@ namespace DRAVEVIO.Robotics.BootServer
 		}
 
 		/// <summary>
-		/// base.Dispose is never called here, so the Panel's own disposal does not run from this
-		/// override.
+		/// Releases the title font and the cached image, then the Panel itself.
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
@@ -211,6 +212,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			{
 				ExceptionHelp.HandleException(this, "Dispose", ex);
 			}
+			base.Dispose(disposing);
 		}
 
 	}

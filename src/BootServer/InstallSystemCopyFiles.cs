@@ -166,6 +166,7 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 ExceptionHelp.HandleException(this, "Dispose", e);
             }
+            base.Dispose(disposing);
         }
 
         #region Windows Form Designer generated code
@@ -794,8 +795,9 @@ namespace DRAVEVIO.Robotics.BootServer
                             }
 
 
-                            // Check if we should start the installation
-                            if (res == DialogResult.OK)
+                            // Check if we should start the installation; a cancel from the form
+                            // while the question was open stops it too.
+                            if (res == DialogResult.OK && !CancelState)
                             {
                                 try
                                 {
@@ -824,6 +826,11 @@ namespace DRAVEVIO.Robotics.BootServer
                                     Cursor.Current = Cursors.Default;
                                 }
                             }
+                        }
+                        else if (CancelState)
+                        {
+                            // A cancel during the precheck copy clears what it copied.
+                            Common.ClearInbox(fs, false);
                         }
                         // Reached after either success or failure of CopyPrecheckFiles, so only a
                         // manifest read failure falls through to the error below. A failed
@@ -1061,7 +1068,7 @@ namespace DRAVEVIO.Robotics.BootServer
 
                                     if (!fs.DirectoryExists(dest2Path))
                                     {
-                                        Common.CreateFolderStructure(fs, path);
+                                        Common.CreateFolderStructure(fs, item.Path + "/" + path);
                                     }
                                     Common.CopyFile(fs, srcFile, dest2File, item.Type.ToString());
                                 }

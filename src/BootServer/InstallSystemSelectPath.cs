@@ -100,6 +100,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			{
                 DRAVEVIO.Robotics.Dcl.ExceptionHelp.HandleException(this, "Dispose", ex);
 			}
+			base.Dispose(disposing);
 		}
 		
 		#region Windows Form Designer generated code
@@ -250,6 +251,12 @@ namespace DRAVEVIO.Robotics.BootServer
         {
             try
             {
+                // Clearing the list while navigating raises this with no item selected; that is
+                // ignored.
+                if (lbFiles.SelectedItem == null)
+                {
+                    return;
+                }
                 string item = lbFiles.SelectedItem.ToString();
                 string sPath = tbPath.Text;
 

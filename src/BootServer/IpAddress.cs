@@ -154,6 +154,7 @@ namespace DRAVEVIO.Robotics.BootServer
 		    {
 		        this.HandleException("Dispose", ex);
 		    }
+		    base.Dispose(disposing);
 		}
         #endregion
 
@@ -398,7 +399,10 @@ namespace DRAVEVIO.Robotics.BootServer
 
                 // The rectangle is one pixel smaller than the client area so the right and bottom
                 // edges of the 2-pixel border stay visible.
-                g.DrawRectangle(new Pen(Color.DarkSlateGray, 2), 0, 0, this.ClientSize.Width - 1, this.ClientSize.Height - 1);
+                using (Pen pen = new Pen(Color.DarkSlateGray, 2))
+                {
+                    g.DrawRectangle(pen, 0, 0, this.ClientSize.Width - 1, this.ClientSize.Height - 1);
+                }
             }
             catch (GeneralException ex)
             {

@@ -28,8 +28,8 @@ namespace DRAVEVIO.Robotics.BootServer
         private string _summary = string.Empty;
         private string _description = string.Empty;
         private string _action = string.Empty;
-        private bool _actionEnabled;
-        private bool _cancelEnabled;
+        private bool _actionEnabled = true;
+        private bool _cancelEnabled = true;
         private string _okText;
         private string _cancelText;
 
@@ -244,6 +244,7 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 ExceptionHelp.HandleException(this, "Dispose", ex);
             }
+            base.Dispose(disposing);
 		}
 
         #region Accessors

@@ -54,6 +54,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			{
 				DRAVEVIO.Robotics.Dcl.ExceptionHelp.HandleException(this, "Dispose", exception);
 			}
+			base.Dispose(disposing);
 		}
 		#region Windows Form Designer generated code
 		/// <summary>
@@ -208,10 +209,12 @@ namespace DRAVEVIO.Robotics.BootServer
 				Microsoft.Win32.RegistryKey LocalMach = Microsoft.Win32.Registry.LocalMachine;
                 Microsoft.Win32.RegistryKey registryKey = LocalMach.OpenSubKey("SxTPU\\ImageVersion"); 
 				lblImageVerText.Text = registryKey.GetValue("Version").ToString();
+				registryKey.Close();
 
                 registryKey = LocalMach.OpenSubKey("Platform"); 
 				lblPlatformText.Text = registryKey.GetValue("Name").ToString(); 
 				lblPlatformversionText.Text = registryKey.GetValue("Version").ToString(); 
+				registryKey.Close();
 			}
 			catch(Exception exception)
 			{

@@ -44,6 +44,12 @@ namespace DRAVEVIO.Robotics.BootServer
 					_isMultiLine = true;
 					MakeButtonMultiline(this);
 				}
+				else if(_isMultiLine)
+				{
+					// Only a button made multiline has the style bit to clear.
+					_isMultiLine = false;
+					SetWindowLong(Handle, GWL_STYLE, GetWindowLong(Handle, GWL_STYLE) & ~BS_MULTILINE);
+				}
 			}
 		}
 		#endregion
@@ -66,6 +72,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			{
 				Dcl.ExceptionHelp.HandleException(this, "Dispose", ex);
 			}
+			base.Dispose(disposing);
 		}
 		#endregion
 

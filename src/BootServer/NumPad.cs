@@ -184,16 +184,17 @@ namespace DRAVEVIO.Robotics.BootServer
                     Common.Dispose(lbl0);
                     Common.Dispose(lblClr);
                     Common.Dispose(components);
-                    // Common.Dispose also receives the event delegate and the target text box, so
-                    // the pad disposes the text box it was given.
+                    // Common.Dispose also receives the event delegate. The target text box belongs
+                    // to the form that hosts it, so the pad only lets go of it.
                     Common.Dispose(ClearAllClicked);
-                    Common.Dispose(_target);
+                    _target = null;
                 }
             }
             catch (Exception ex)
             {
                 Dcl.ExceptionHelp.HandleException(this, "Dispose", ex);
             }
+            base.Dispose(disposing);
         }
 
         /// <summary>
@@ -556,9 +557,8 @@ namespace DRAVEVIO.Robotics.BootServer
         {
             try
             {
-                // The caret can move right only while it is below 3, regardless of the text
-                // length.
-                if (Target.SelectionStart < 3)
+                // The caret can move right until it reaches the end of the text.
+                if (Target.SelectionStart < Target.Text.Length)
                     Target.SelectionStart = Target.SelectionStart + 1;
             }
             catch (Exception ex)
@@ -585,11 +585,10 @@ namespace DRAVEVIO.Robotics.BootServer
                     Target.SelectionStart = position - 1;
                     Target.Focus();
                 }
-                // Any remaining selection is removed by Replace, which deletes every occurrence of
-                // that text, not only the selected range.
+                // Any remaining selection is removed as the selected range alone.
                 if (Target.SelectedText != String.Empty)
                 {
-                    string txt = Target.Text.Replace(Target.SelectedText, String.Empty);
+                    string txt = Target.Text.Remove(Target.SelectionStart, Target.SelectionLength);
                     Target.Text = txt;
                 }
             }
@@ -689,14 +688,20 @@ namespace DRAVEVIO.Robotics.BootServer
                     // Single characters are placed 6 pixels left of centre and the wider text 15
                     // pixels left; vertical centring uses the measured height, e.g. 22 - 10 = 12
                     // for a 20 pixel string on a 44 high button.
-                    Font font = new Font( "Tahoma", 12, FontStyle.Bold);
-                    SizeF stringsize = g.MeasureString(Text, font);
-                    g.DrawString(Text, font, new SolidBrush(Color.Black), 
-                        (_moreletters ? (Width / 2 - 15) : (Width / 2 - 6)),
-                        Height/2 - stringsize.Height / 2);
+                    using (Font font = new Font( "Tahoma", 12, FontStyle.Bold))
+                    using (SolidBrush brush = new SolidBrush(Color.Black))
+                    {
+                        SizeF stringsize = g.MeasureString(Text, font);
+                        g.DrawString(Text, font, brush, 
+                            (_moreletters ? (Width / 2 - 15) : (Width / 2 - 6)),
+                            Height/2 - stringsize.Height / 2);
+                    }
                 }
                 
-                g.DrawRectangle(new Pen(Color.DarkSlateGray, 2), 0, 0, this.ClientSize.Width - 1, this.ClientSize.Height - 1);
+                using (Pen pen = new Pen(Color.DarkSlateGray, 2))
+                {
+                    g.DrawRectangle(pen, 0, 0, this.ClientSize.Width - 1, this.ClientSize.Height - 1);
+                }
             }
             catch (GeneralException ex)
             {

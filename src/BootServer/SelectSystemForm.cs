@@ -59,6 +59,7 @@ namespace DRAVEVIO.Robotics.BootServer
       {
         ExceptionHelp.HandleException(this, "Dispose", exp);
       }
+      base.Dispose(disposing);
     }
 
     #region Windows Form Designer generated code

@@ -58,6 +58,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			{
 				DRAVEVIO.Robotics.Dcl.ExceptionHelp.HandleException(this, "Dispose", exception);
 			}
+			base.Dispose(disposing);
 		}
 		#region Windows Form Designer generated code
 		/// <summary>

@@ -122,6 +122,7 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 ExceptionHelp.HandleException(this, "Dispose", e);
             }
+            base.Dispose(disposing);
         }
 
         #region Windows Form Designer generated code
@@ -595,6 +596,17 @@ namespace DRAVEVIO.Robotics.BootServer
                 if (ip != "")
                 {
                     regexResult = checkMIP.IsMatch(ip, 0);
+                    // The mask's ones must be contiguous: inverted, its ones are all at the low
+                    // end, so adding one to it shares no bit with it.
+                    if (regexResult)
+                    {
+                        uint inverted = 0;
+                        foreach (string octet in ip.Split('.'))
+                        {
+                            inverted = (inverted << 8) | (255 - uint.Parse(octet));
+                        }
+                        regexResult = (inverted & (inverted + 1)) == 0;
+                    }
                 }
             }
             catch (Exception ex)

@@ -146,6 +146,22 @@ namespace DRAVEVIO.Robotics.BootServer
 
 
         /// <summary>
+        /// Enumerates the jobs waiting in the ring, from the Read queue on to the Write queue; the
+        /// base Queue's own storage is never used.
+        /// </summary>
+        public override IEnumerator GetEnumerator()
+        {
+            ArrayList jobs = new ArrayList();
+            for (EventQueue q = Read; ; q = q.Next)
+            {
+                jobs.AddRange(q);
+                if (q == Write)
+                    break;
+            }
+            return jobs.GetEnumerator();
+        }
+
+        /// <summary>
         /// Reports only the queue currently being written to, not the total across the ring.
         /// </summary>
         public int Count

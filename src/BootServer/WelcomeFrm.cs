@@ -223,6 +223,7 @@ namespace DRAVEVIO.Robotics.BootServer
 					Common.Dispose (_settingsFrm);
 					Common.Dispose (_selectSysFrm);
 					Common.Dispose (_browseFrm);
+					Common.Dispose (_loginFrm);
 					Common.Dispose (pbUser);
 					Common.Dispose (lblUser);
 				}

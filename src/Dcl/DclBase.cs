@@ -465,12 +465,12 @@ namespace DRAVEVIO.Robotics.Dcl
         /// <summary>
         /// DLL wide static object list used to print subscriptions to StaticDelegate
         /// </summary>
-        static ArrayList s_allStaticDelegateBaseObjects;
+        static ArrayList s_allStaticDelegateBaseObjects = new ArrayList();
         
         /// <summary>
         /// lock object for the shared s_allStaticDelegateBaseObjects
         /// </summary>
-        static object s_lockObj;
+        static object s_lockObj = new object();
 
         /// <summary>
         /// Logs one line with the number of live sources and their total live subscriptions. Dead
@@ -516,7 +516,8 @@ namespace DRAVEVIO.Robotics.Dcl
 
         /// <summary>
         /// The source registers through a WeakReference, so the static list never keeps it alive.
-        /// The list and its lock are created together by the first instance.
+        /// The list and its lock are created with the class, so sources made on several threads
+        /// at once all register in the same list.
         /// </summary>
         protected StaticDelegateBase()
         {
@@ -896,7 +897,7 @@ namespace DRAVEVIO.Robotics.Dcl
             {
                 string tpsView = view.Substring(pos).ToLower();
 
-                if (!IsBanned(tpsView))
+                if (!IsBanned(view))
                 {
                     _bannedViews.Add(tpsView);
                 }

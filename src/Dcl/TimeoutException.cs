@@ -1016,7 +1016,7 @@ namespace DRAVEVIO.Robotics.Dcl
     /// <param name="exception">The original exception to be investigated.</param> 
     public static void TraceHandledSystemExceptions(object obj, string method, Exception exception)
     {
-      ExceptionHelp.TraceUnhandledSystemExceptions(obj, method, exception, null);
+      ExceptionHelp.TraceHandledSystemExceptions(obj, method, exception, null);
     }
 
     /// <summary>
@@ -1027,7 +1027,7 @@ namespace DRAVEVIO.Robotics.Dcl
     /// <param name="exception">The original exception to be investigated.</param>   
     public static void TraceHandledSystemExceptions(string objStr, string method, Exception exception)
     {
-      ExceptionHelp.TraceUnhandledSystemExceptions(objStr, method, exception, null);
+      ExceptionHelp.TraceHandledSystemExceptions(objStr, method, exception, null);
     }
 	
 		/// <summary>
@@ -1272,7 +1272,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				}
 				else if (exception is ArgumentOutOfRangeException)
 				{
-					throw new ArgumentOutOfRangeException(strExInfoConverted);
+					throw new ArgumentOutOfRangeException("See Message", strExInfoConverted);
 				}
 				else if (exception is ArgumentException)
 				{
@@ -1280,7 +1280,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				}				
 				else if (exception is ObjectDisposedException)
 				{
-					throw new ObjectDisposedException(strExInfoConverted);
+					throw new ObjectDisposedException("See Message", strExInfoConverted);
 				}				
 				else if (exception is InvalidOperationException)
 				{

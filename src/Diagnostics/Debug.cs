@@ -167,7 +167,7 @@ namespace DRAVEVIO.Robotics.Diagnostics
             }
             else
             {
-                Assembly assemblyobj = Assembly.Load("Mscorlib.dll");
+                Assembly assemblyobj = Assembly.Load("mscorlib");
                 Type type = null;
                 object obj = null;
 
@@ -234,7 +234,7 @@ namespace DRAVEVIO.Robotics.Diagnostics
                 }
                 else
                 {
-                    Assembly assemblyobj = Assembly.Load("Mscorlib.dll");
+                    Assembly assemblyobj = Assembly.Load("mscorlib");
                     Type type = null;
                     object obj = null;
 

@@ -65,7 +65,7 @@ namespace DRAVEVIO.Robotics.Diagnostics
             else
             {
                 //Use reflection to break the component dependency between SDK and Diagnostics.
-                Assembly assMscorlib = Assembly.Load("Mscorlib.dll");
+                Assembly assMscorlib = Assembly.Load("mscorlib");
                 
                 // The t and o variables start out null. If any step below yields null, the later
                 // steps are skipped and stacktrace stays empty, so the message is still logged,
@@ -183,7 +183,7 @@ namespace DRAVEVIO.Robotics.Diagnostics
                 else
                 {
                     //Use reflection to break the component dependency between SDK and Diagnostics.
-                    Assembly assMscorlib = Assembly.Load("Mscorlib.dll");
+                    Assembly assMscorlib = Assembly.Load("mscorlib");
                     
                     Type t = null;
                     object o = null;

@@ -30,16 +30,28 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
         public void NetworkSettingsAreReadTypedOnTheNumPadAndWritten()
         {
             Sandbox.Fresh();
+            SettingsHomeForm settings = null;
             Assert.Equal(0, FromWelcome("btnSettings", Answer.On<SettingsHomeForm>(f =>
             {
+                settings = f;
                 Assert.True(Ui.Get<RadioButton>(f, "rbStaticIP").Checked);
                 Assert.Equal("192.168.125.1", Ui.Get<IpAddress>(f, "ucIpAddress").ToString());
                 NumPad pad = Ui.Get<NumPad>(f, "numPadControl");
                 Ui.Click(pad, "lblClr");
                 Type(pad, Ui.Get<TextBox>(Ui.Get<IpAddress>(f, "ucIpAddress"), "ipfield0"), "1921681005");
+                TextBox last = Ui.Get<TextBox>(Ui.Get<IpAddress>(f, "ucIpAddress"), "ipfield3");
+                last.Focus();
+                last.Text = "55";
+                last.Select(0, 1);
+                Ui.Tap(Ui.Get<Control>(pad, "lblDelete"));
+                Assert.Equal("5", last.Text);
                 Type(pad, Ui.Get<TextBox>(Ui.Get<IpAddress>(f, "ucSubnet"), "ipfield0"), "2552552550");
                 Ui.Click(f, "btnOK");
             }), Answer.On<MessageFrm>(m => { Assert.Equal("Network Connection", m.Title); Ui.Click(m, "btnOK"); })));
+            // Closing the welcome screen releases the settings dialog and its controls.
+            foreach (string control in new[] { "numPadControl", "ucIpAddress", "gbContainer", "btnOK" })
+                Assert.True(Ui.Get<Control>(settings, control).IsDisposed, control);
+            Assert.True(settings.IsDisposed);
             Assert.Equal("FIXIP", Sandbox.State("lan.method"));
             Assert.Equal("192.168.100.5", Sandbox.State("lan.address"));
             Assert.Equal("255.255.255.0", Sandbox.State("lan.submask"));
@@ -59,18 +71,72 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
             Assert.Equal("DHCP", Sandbox.State("lan.method"));
         }
 
+        /// <summary>Enters text into one address field, taps OK and returns the error shown.</summary>
+        private static string Refused(string field, string text)
+        {
+            string summary = null;
+            FromWelcome("btnSettings", Answer.On<SettingsHomeForm>(f =>
+            {
+                Ui.Get<IpAddress>(f, field).IpSettings = text;
+                Ui.Click(f, "btnOK");
+            }), Answer.On<MessageFrm>(m => { summary = m.Summary; Ui.Click(m, "btnOK"); }));
+            return summary;
+        }
+
         [Fact]
         public void InvalidAddressIsReportedAndNothingWritten()
         {
             Sandbox.Fresh();
-            string summary = null;
-            FromWelcome("btnSettings", Answer.On<SettingsHomeForm>(f =>
-            {
-                Ui.Get<IpAddress>(f, "ucIpAddress").IpSettings = "300.1.1.1";
-                Ui.Click(f, "btnOK");
-            }), Answer.On<MessageFrm>(m => { summary = m.Summary; Ui.Click(m, "btnOK"); }));
-            Assert.Equal("Entered IP Address is not valid.", summary);
+            Assert.Equal("Entered IP Address is not valid.", Refused("ucIpAddress", "300.1.1.1"));
             Assert.Equal("192.168.125.1", Sandbox.State("lan.address"));
+            Assert.Equal("Entered Subnet mask is not valid.", Refused("ucSubnet", "255.0.255.0"));
+            Assert.Equal("255.255.255.0", Sandbox.State("lan.submask"));
+        }
+
+        private static bool Differ(System.Drawing.Bitmap a, System.Drawing.Bitmap b)
+        {
+            for (int x = 0; x < a.Width; x++)
+                for (int y = 0; y < a.Height; y++)
+                    if (a.GetPixel(x, y) != b.GetPixel(x, y)) return true;
+            return false;
+        }
+
+        [Fact]
+        public void SettingsControlsRedrawMoveTheCaretAndLeaveTheTextBoxToItsForm()
+        {
+            using (Form host = new Form())
+            {
+                GroupBox group = new GroupBox();
+                group.Bounds = new System.Drawing.Rectangle(0, 0, 300, 60);
+                NumPad pad = new NumPad();
+                pad.Top = 60;
+                TextBox box = new TextBox();
+                box.Left = 300;
+                MultiLineButton button = new MultiLineButton();
+                host.Controls.AddRange(new Control[] { group, pad, box, button });
+                host.Show();
+                Application.DoEvents();
+
+                System.Drawing.Bitmap before = TpsTests.Paint(group);
+                group.Title = "Network";
+                System.Drawing.Bitmap titled = TpsTests.Paint(group);
+                Assert.True(Differ(before, titled));
+                group.Font = new System.Drawing.Font("Tahoma", 20f);
+                Assert.True(Differ(titled, TpsTests.Paint(group)));
+
+                pad.Target = box;
+                box.Text = "12345";
+                box.Focus();
+                box.SelectionStart = 3;
+                Ui.Tap(Ui.Get<Control>(pad, "lblRight"));
+                Assert.Equal(4, box.SelectionStart);
+                pad.Dispose();
+                Assert.False(box.IsDisposed);
+
+                button.MultiLine = true;
+                button.MultiLine = false;
+                Assert.False(button.MultiLine);
+            }
         }
 
         [Fact]
@@ -78,12 +144,14 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
         {
             Sandbox.Fresh();
             string ip = null;
+            Form info = null;
             FromWelcome("btnSettings", Answer.On<SettingsHomeForm>(f =>
             {
                 Ui.Click(f, "btnServPCInfo");
                 Ui.Click(f, "btnCancel");
-            }), Answer.On<ServicePCInfoForm>(f => { ip = Ui.Get<Label>(f, "lblServPortIPText").Text; Ui.Click(f, "btnOK"); }));
+            }), Answer.On<ServicePCInfoForm>(f => { info = f; ip = Ui.Get<Label>(f, "lblServPortIPText").Text; Ui.Click(f, "btnOK"); }));
             Assert.Equal("192.168.125.10", ip);
+            Assert.True(info.IsDisposed);
         }
 
         [Fact]
@@ -92,16 +160,19 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
             Sandbox.Fresh();
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/registry")));
             string[] texts = null;
+            Form misc = null;
             FromWelcome("btnSettings", Answer.On<SettingsHomeForm>(f =>
             {
                 Ui.Click(f, "btnMisc");
                 Ui.Click(f, "btnCancel");
             }), Answer.On<MiscForm>(f =>
             {
+                misc = f;
                 texts = new[] { "lblImageVerText", "lblPlatformText", "lblPlatformversionText" }.Select(l => Ui.Get<Label>(f, l).Text).ToArray();
                 Ui.Click(f, "btnOK");
             }));
             Assert.Equal(new[] { "7.1.2-standin", "Pendant stand-in", "4.0" }, texts);
+            Assert.True(misc.IsDisposed);
         }
 
         [Fact]
@@ -109,17 +180,20 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
         {
             Sandbox.Fresh();
             string restartNote = null;
+            Form select = null, note = null;
             FromWelcome("btnSelectSystem", Answer.On<SelectSystemForm>(f =>
             {
+                select = f;
                 ListBox systems = Ui.Get<ListBox>(f, "lbSystems");
                 Assert.Equal(new[] { "SysA", "SysB" }, systems.Items.Cast<string>());
                 Assert.Equal("SysA", Ui.Get<TextBox>(f, "tbSelectedSystem").Text);
                 systems.SelectedItem = "SysB";
                 Ui.Click(f, "btnSelect");
                 Ui.Click(f, "btnOK");
-            }), Answer.On<MessageFrm>(m => { restartNote = m.Summary; Ui.Click(m, "btnOK"); }));
+            }), Answer.On<MessageFrm>(m => { note = m; restartNote = m.Summary; Ui.Click(m, "btnOK"); }));
             Assert.Equal("SysB", Sandbox.State("selected"));
             Assert.Contains("'SysB'", restartNote);
+            Assert.True(select.IsDisposed && note.IsDisposed);
         }
 
         [Fact]
@@ -144,14 +218,17 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
         public void RestartOffersResetOnlyForReleaseSixSystems()
         {
             Sandbox.Fresh();
+            Form restart = null;
             FromWelcome("btnRestartController", Answer.On<RestartControllerForm>(f =>
             {
+                restart = f;
                 CheckBox reset = Ui.Get<CheckBox>(f, "cbResetSystem");
                 Assert.True(reset.Visible);
                 reset.Checked = true;
                 Ui.Click(f, "btnOK");
             }));
             Assert.Equal("I_START", Sandbox.State("restart"));
+            Assert.True(restart.IsDisposed);
 
             Sandbox.Setting("selected=SysA", "selected=SysB");
             FromWelcome("btnRestartController", Answer.On<RestartControllerForm>(f =>

@@ -68,11 +68,14 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
         public void PackageIsCopiedAndInstalled()
         {
             Sandbox.Fresh();
+            Form select = null;
             Assert.Equal(0, Install(Continue, Answer.On<InstallSystemSelectPath>(f =>
             {
+                select = f;
                 Browse(f, "/bd0", "MyPackage", "MySystem");
                 Ui.Click(f, "btnOK");
             }), Answer.On<MessageFrm>(m => { Assert.Equal("Install System - Copy Complete", m.Title); Ui.Click(m, "btnOK"); })));
+            Assert.True(select.IsDisposed);
             Assert.True(File.Exists(Path.Combine(Sandbox.Root, "hd0a/MySystem/system_manifest.xml")));
             Assert.Contains("MySystem", Common.Controller.GetSystemNames());
         }
@@ -97,6 +100,58 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
             })));
             Assert.False(Directory.Exists(Path.Combine(Sandbox.Root, "hd0a/MySystem")));
             Assert.False(Directory.Exists(Path.Combine(Sandbox.Root, "hd0a/inbox")));
+        }
+
+        [Fact]
+        public void CancelDuringThePrecheckCopyClearsTheInbox()
+        {
+            Sandbox.Fresh();
+            File.AppendAllText(Path.Combine(Sandbox.Root, "controller.ini"), "copy.delay.ms=1500\n");
+            string manifest = Path.Combine(Sandbox.Root, "bd0/MyPackage/installationpackage_manifest.xml");
+            File.WriteAllText(manifest, File.ReadAllText(manifest).Replace(">system_manifest.xml<", ">installationpackage_manifest.xml;system_manifest.xml<"));
+            string inbox = Path.Combine(Sandbox.Root, "hd0a/inbox");
+            Assert.Equal(0, Install(Continue, Answer.On<InstallSystemSelectPath>(f =>
+            {
+                Browse(f, "/bd0", "MyPackage", "MySystem");
+                Ui.Click(f, "btnOK");
+            }), Answer.On<InstallSystemCopyFiles>(f =>
+            {
+                Ui.Until(() => Directory.Exists(inbox));
+                Ui.Click(f, "btnCancel");
+            }), Continue));
+            Assert.False(Directory.Exists(inbox));
+        }
+
+        [Fact]
+        public void CancelWhileTheCopyCompleteQuestionIsOpenInstallsNothing()
+        {
+            Sandbox.Fresh();
+            InstallSystemCopyFiles copy = null;
+            MessageFrm complete = null;
+            Assert.Equal(0, Install(Continue, Answer.On<InstallSystemSelectPath>(f =>
+            {
+                Browse(f, "/bd0", "MyPackage", "MySystem");
+                Ui.Click(f, "btnOK");
+            }), Answer.On<InstallSystemCopyFiles>(f => copy = f), Answer.On<MessageFrm>(m =>
+            {
+                // The question belongs to the copy thread; the form's Cancel is tapped meanwhile.
+                complete = m;
+                copy.BeginInvoke(new MethodInvoker(() => Ui.Click(copy, "btnCancel")));
+            }), Answer.On<MessageFrm>(m =>
+            {
+                // Once the cancel is confirmed, Continue is tapped on the open question.
+                Ui.Click(m, "btnOK");
+                new System.Threading.Thread(() =>
+                {
+                    while (!copy.CancelState) System.Threading.Thread.Sleep(10);
+                    complete.BeginInvoke(new MethodInvoker(() => Ui.Click(complete, "btnOK")));
+                }).Start();
+            })));
+            string inbox = Path.Combine(Sandbox.Root, "hd0a/inbox");
+            Ui.Until(() => !Directory.Exists(inbox));
+            Assert.False(Directory.Exists(inbox));
+            Assert.True(copy.IsDisposed);
+            Assert.False(Directory.Exists(Path.Combine(Sandbox.Root, "hd0a/MySystem")));
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
         }
 
         /// <summary>Paints the control as the screen would; a paint that throws fails the test.</summary>
-        private static Bitmap Paint(Control control)
+        internal static Bitmap Paint(Control control)
         {
             Bitmap bitmap = new Bitmap(control.Width, control.Height);
             control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, control.Size));
@@ -39,8 +39,13 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
 
         private static void Tap(Control control, Point at)
         {
+            Mouse(control, at, "OnMouseDown", "OnMouseUp");
+        }
+
+        private static void Mouse(Control control, Point at, params string[] handlers)
+        {
             MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
-            foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
+            foreach (string handler in handlers)
                 control.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MouseEventArgs) }, null).Invoke(control, new object[] { e });
         }
 
@@ -82,6 +87,20 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
                 int row = list.TopItemIndex;
                 Tap(list, new Point(20, Ui.Get<int>(list, "_colHeaderHeight") + list.ItemHeigth / 2 + 2));
                 Assert.True(list.Items[row].Checked);
+
+                // A tap on the inactive scroll-up button of a zoomable list selects nothing.
+                list.Zoomable = true;
+                list.SelectionEnabledOverScrollbuttons = false;
+                list.TopItemIndex = 0;
+                Paint(list);
+                int selected = list.SelectedIndex;
+                Tap(list, Centre(list, "_destRectScrollUp"));
+                Assert.Equal(selected, list.SelectedIndex);
+
+                list.Items[0].SubItems[0] = new ListViewSubItem();
+                Assert.Single(list.Items[0].SubItems);
+                // The list is in no activation view.
+                Assert.Throws<InvalidOperationException>(() => list.RegisterNotification());
             }
         }
    
@@ -94,19 +113,36 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
             box.WordWrap = true;
             box.ScrollBars = ScrollBars.Vertical;
             box.CaretVisible = true;
-            string text = string.Join(" ", Enumerable.Repeat("touch screen text", 12));
+            string text = string.Join(" ", Enumerable.Repeat("touch screen text", 60));
             box.Text = text;
             using (Host(box))
             {
                 Paint(box);
                 ArrayList rows = Ui.Get<ArrayList>(box, "_textBuffer");
-                Assert.True(rows.Count > 3);
+                Assert.True(rows.Count > 20);
                 Assert.Equal(text, string.Concat(rows.Cast<object>().Select(r => (string)r.GetType().GetProperty("text").GetValue(r))));
-                Tap(box, Centre(box, "_destRectScrollDown"));
-                Assert.Equal(1, Ui.Get<int>(box, "_currentScrollIndex"));
+
+                // Dragging above the text, then back past the anchor, selects from the anchor on.
+                Mouse(box, new Point(60, 20), "OnMouseDown");
+                int anchor = box.SelectionStart;
+                Mouse(box, new Point(60, -40), "OnMouseMove");
+                Assert.InRange(box.SelectionStart, 1, anchor - 1);
+                Assert.Equal(anchor, box.SelectionStart + box.SelectionLength);
+                Mouse(box, new Point(60, 60), "OnMouseMove", "OnMouseUp");
+                Assert.Equal(anchor, box.SelectionStart);
+
+                for (int step = 1; step <= 10; step++)
+                {
+                    Tap(box, Centre(box, "_destRectScrollDown"));
+                    Assert.Equal(step, Ui.Get<int>(box, "_currentScrollIndex"));
+                    Paint(box);
+                }
 
                 box.Text = "Hello world";
                 Paint(box);
+                box.Select(2, 3);
+                box.Select(6, 10);
+                Assert.Equal(new[] { 2, 3 }, new[] { box.SelectionStart, box.SelectionLength });
                 float hello;
                 using (Graphics g = box.CreateGraphics()) hello = g.MeasureString("Hello", box.Font).Width;
                 Tap(box, new Point((int)hello + 2, 10));
@@ -143,12 +179,13 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
             string chosen = null;
             MainMenu menu = new MainMenu();
             MenuItem view = new MenuItem("View");
-            foreach (string name in new[] { "Details", "Large icons" })
+            foreach (string name in new[] { "Details", "Large icons", "Sort" })
             {
                 MenuItem item = new MenuItem(name);
                 item.Click += delegate { chosen = name; };
                 view.MenuItems.Add(item);
             }
+            view.MenuItems[2].Enabled = false;
             MenuItem help = new MenuItem("Help");
             help.Click += delegate { chosen = "Help"; };
             menu.MenuItems.Add(view);
@@ -160,10 +197,21 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
                 Tap(bar, new Point(view.Width + 5, 30));
                 Assert.Equal("Help", chosen);
 
+                // Pressed on a row and released on a disabled one: nothing is chosen, the menu closes.
                 Tap(bar, new Point(5, 30));
                 Form popUp = OpenMenu();
-                Assert.NotNull(popUp);
                 int row = Ui.Get<int>(popUp, "_menuHeight");
+                Mouse(popUp, new Point(10, row / 2), "OnMouseDown");
+                Mouse(popUp, new Point(10, 2 * row + row / 2), "OnMouseUp");
+                Ui.Until(() => OpenMenu() == null);
+                Assert.Null(OpenMenu());
+                Assert.Equal("Help", chosen);
+
+                // The first tap after the menu closed itself only ends that state.
+                Tap(bar, new Point(5, 30));
+                Tap(bar, new Point(5, 30));
+                popUp = OpenMenu();
+                Assert.NotNull(popUp);
                 Tap(popUp, new Point(10, row + row / 2));
                 Assert.Equal("Large icons", chosen);
                 Ui.Until(() => OpenMenu() == null);
@@ -178,6 +226,16 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
                 Assert.NotNull(popUp);
                 Tap(popUp, new Point(10, Ui.Get<int>(popUp, "_menuHeight") / 2));
                 Assert.Equal("Copy", chosen);
+
+                // A menu wider than its caller starts at the caller's left edge.
+                TextBox narrow = new TextBox();
+                narrow.Bounds = new Rectangle(200, 0, 80, 40);
+                bar.Parent.Controls.Add(narrow);
+                context.Show(narrow, new Point(10, 10));
+                popUp = OpenMenu();
+                Paint(popUp);
+                Assert.Equal(narrow.PointToScreen(Point.Empty).X, popUp.Left);
+                Tap(popUp, new Point(10, Ui.Get<int>(popUp, "_menuHeight") / 2));
             }
         }
 
@@ -225,6 +283,38 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
                 Assert.Null(dialog.Parent);
                 Assert.Equal(1, closed);
             }
+        }
+
+        [Fact]
+        public void PadPanelClicksOnlyAKeyPressedInTheSameGesture()
+        {
+            PadPanel pad = new PadPanel();
+            pad.Bounds = new Rectangle(0, 0, 200, 100);
+            DRAVEVIO.Robotics.Tps.Windows.Forms.PadButton key = new DRAVEVIO.Robotics.Tps.Windows.Forms.PadButton();
+            key.Bounds = new Rectangle(0, 0, 50, 50);
+            pad.Buttons.Add(key);
+            int clicks = 0;
+            pad.ButtonClicked += delegate { clicks++; };
+            Tap(pad, new Point(10, 10));
+            Assert.Equal(1, clicks);
+            Mouse(pad, new Point(150, 80), "OnMouseDown");
+            Mouse(pad, new Point(10, 10), "OnMouseUp");
+            Assert.Equal(1, clicks);
+        }
+
+        [Fact]
+        public void FailAndAssertReportAndRethrownExceptionsKeepTheirMessage()
+        {
+            Assert.Equal(0, Ui.Run(() => DRAVEVIO.Robotics.Diagnostics.Debug.Fail("Disk full"), Answer.On<Form>(f => f.Close())));
+            Assert.Equal(0, Ui.Run(() => DRAVEVIO.Robotics.Diagnostics.Trace.Assert(false, "Disk full"), Answer.On<Form>(f => f.Close())));
+
+            ArgumentOutOfRangeException e = Assert.Throws<ArgumentOutOfRangeException>(() =>
+                Dcl.ExceptionHelp.ReThrowException("FileSystem.cs", "GetFiles", new ArgumentOutOfRangeException("index", "No such entry")));
+            Assert.StartsWith("No such entry", e.Message);
+
+            Dcl.BannedViews.Add("Jog.TpsViewJog");
+            Dcl.BannedViews.Add("Jog.TpsViewJog");
+            Assert.Single((ArrayList)typeof(Dcl.BannedViews).GetField("_bannedViews", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
         }
 
         [Fact]

@@ -11,12 +11,15 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
         public void StartLogsOnTheDefaultUserAndShowsNameVersionAndInstallRight()
         {
             Sandbox.Fresh();
+            LoginFrm login;
             using (WelcomeFrm welcome = new WelcomeFrm())
             {
                 Assert.Equal(LoginFrm.DefaultUser, Ui.Get<Label>(welcome, "lblUser").Text);
                 Assert.Equal(Sandbox.State("release.name"), Ui.Get<Label>(welcome, "lblVersion").Text);
                 Assert.True(Ui.Get<Button>(welcome, "btnInstallSystem").Enabled);
+                login = Ui.Get<LoginFrm>(welcome, "_loginFrm");
             }
+            Assert.True(login.IsDisposed);
         }
 
         [Fact]
@@ -41,7 +44,7 @@ namespace DRAVEVIO.Robotics.BootServer.Tests
             Sandbox.Fresh();
             using (WelcomeFrm welcome = new WelcomeFrm())
             {
-                Ui.Run(() => Ui.Click(welcome, "pbUser"), Answer.Tap<MessageFrm>("btnOK"));
+                Ui.Run(() => Ui.Click(welcome, "pbUser"), Answer.On<MessageFrm>(m => { Assert.True(m.CancelEnabled); Ui.Click(m, "btnOK"); }));
                 LoginFrm login = Ui.Get<LoginFrm>(welcome, "_loginFrm");
                 ListBox users = Ui.Get<ListBox>(login, "lbUsers");
                 Assert.True(login.Visible);

@@ -476,6 +476,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                         _solidBrush.Dispose();
                         _pen.Dispose();
                         _smallerFont.Dispose();
+                        _imageAttribute.Dispose();
                     }
 
                     base.Dispose(disposing);

@@ -633,6 +633,22 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 		}
 
 		/// <summary>
+		/// The whole point size that CreateFont was asked for, before its DPI scaling.
+		/// </summary>
+		internal static int RequestedSize(float emSize)
+		{
+			if(Environment.OSVersion.Platform != PlatformID.WinCE)
+			{
+				using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+				{
+					emSize = (emSize * graphics.DpiX) / 96;
+				}
+			}
+
+			return (int)Math.Round(emSize);
+		}
+
+		/// <summary>
 		/// Lazy cache for one size and weight. The font is created from the currently selected
 		/// family on the first read after start-up or after a family change. On failure it returns
 		/// null and leaves the cache null, so the next read retries.
@@ -874,10 +890,11 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 		}
 
 		/// <summary>
-		/// Builds a name such as "Font12b" from a 12-point bold font. A font whose size was changed
-		/// by DPI scaling, for example 9.6, gives "Font9.6", which matches no TpsFont property.
+		/// Builds a name such as "Font12b" from a 12-point bold font. The size is the whole one
+		/// asked for before DPI scaling, so a 9.6-point font on a 120 DPI screen also gives
+		/// "Font12", whatever the culture.
 		/// </summary>
-		internal DesignerFont(Font font) : this(string.Format("Font{0}{1}", font.Size,
+		internal DesignerFont(Font font) : this(string.Format("Font{0}{1}", TpsFont.RequestedSize(font.Size),
 			((int) font.Style & (int)FontStyle.Bold) > 0 ? "b" : string.Empty))
 		{}
 	

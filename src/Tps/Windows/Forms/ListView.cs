@@ -1514,7 +1514,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
 									if (image != null)
 									{
-										g.DrawImage(_largeImageList.Images[lvItem.ImageIndex], imgRect, 
+										g.DrawImage(image, imgRect, 
 											0, 0, image.Width, image.Height, GraphicsUnit.Pixel, _imageAttributeTransparent);
 										image.Dispose();
 										image = null;
@@ -2438,6 +2438,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 					StopTapAndHoldTimer();
 					OnTapAndHold( EventArgs.Empty );
 					_menuFormClosing = false;
+					// Subscribed once however often the menu opens.
+					this.ContextMenu.LostFocus -= new EventHandler(ContextMenu_MenuLostFocus);
 					this.ContextMenu.LostFocus += new EventHandler(ContextMenu_MenuLostFocus);
 					this.ContextMenu.Show(this, _tapAndHoldPoint);
 				}
@@ -2863,15 +2865,18 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				if (this._zoomable)
 				{
 					// Returns 1 for the zoom-out area and -1 for zoom-in, only while that step is
-					// still allowed. This matches which buttons DrawWatermarks draws.
-					if (zoomRegionClicked = (this._destRectZoomOut.Contains( e.X, e.Y) && 
-						_zoomStep < ZOOM_MAXSTEPS))
+					// still allowed. This matches which buttons DrawWatermarks draws. The flag is
+					// only ever set here, so a scroll region hit passed in is kept.
+					if (this._destRectZoomOut.Contains( e.X, e.Y) && 
+						_zoomStep < ZOOM_MAXSTEPS)
 					{
+						zoomRegionClicked = true;
 						return 1;
 					}
-					if (zoomRegionClicked = (this._destRectZoomIn.Contains( e.X, e.Y) && 
-						_zoomStep > -ZOOM_MAXSTEPS))
+					if (this._destRectZoomIn.Contains( e.X, e.Y) && 
+						_zoomStep > -ZOOM_MAXSTEPS)
 					{
+						zoomRegionClicked = true;
 						return -1;
 					}
 				}
@@ -3228,6 +3233,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 					
 						currentWidth += _columnHeaders[i].Width;
 					}
+					g.Dispose();
 
 					// Init tooltip.
 					if (_toolTipForm == null)

@@ -28,9 +28,11 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 					object obj = List[index];
 					if (obj != value)
 					{
-						List.RemoveAt(index);
+						// A new sub-item goes in before the old one comes out, so the list never
+						// empties and gets no empty sub-item added back.
 						if (value != null)
 							List.Insert(index, value);
+						List.RemoveAt(value != null ? index + 1 : index);
 					}
 				}
 				catch (Exception exc)

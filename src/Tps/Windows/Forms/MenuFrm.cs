@@ -182,11 +182,12 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				
 				if(menuRect.Width < _minWidth)
 					menuRect.Width = _minWidth;
-				// A menu running past the caller's right edge is moved left to end at that edge.
-				if(menuRect.X + menuRect.Width > _caller.Width)
-					menuRect.X = _caller.Width - menuRect.Width;
-				else if(menuRect.Width > _caller.Width)
+				// A menu wider than the caller starts at its left edge. Otherwise a menu running
+				// past the caller's right edge is moved left to end at that edge.
+				if(menuRect.Width > _caller.Width)
 					menuRect.X = 0;
+				else if(menuRect.X + menuRect.Width > _caller.Width)
+					menuRect.X = _caller.Width - menuRect.Width;
 
 				// A command bar menu opens upward so its bottom sits at the start point. Other
 				// menus are moved up to fit the caller, or to the top when they are taller than
@@ -275,9 +276,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				    if(index != -1)
 				    {
 					    MenuItem mi = _menu.MenuItems[index];
-					    if(!mi.Enabled)
-						    return;	//nothing needs to be done, return
-					    if(index == _selectedIndex)
+					    if(mi.Enabled && index == _selectedIndex)
 					    {
 						    if(mi._break)
 							    return; //nothing needs to be done, return
@@ -305,6 +304,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                     {
                         _checkMark.Dispose();
                         _checkMark = null;
+                        _imageAttribute.Dispose();
                     }
                 }
                 base.Dispose(disposing);
@@ -378,8 +378,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                                 // the text area.
                                 rect.X = _menuXoffset - _checkMark.Width - 3;
                                 rect.Y = itemRect.Y + (_menuHeight - _checkMark.Height) / 2;
-                                rect.Width = itemRect.Width;
-                                rect.Height = itemRect.Height;
+                                rect.Width = _checkMark.Width;
+                                rect.Height = _checkMark.Height;
 
                                 g.DrawImage(_checkMark, rect, 0, 0, rect.Width, rect.Height, 
                                     GraphicsUnit.Pixel, _imageAttribute);
@@ -397,12 +397,14 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 								rect.Width = (int)_imageSize.Width;
 								rect.Height = (int)_imageSize.Height;
 								
-								// Icons use magenta as the transparent colour. This replaces the
-								// white-key attributes, so the check mark may need them set again.
-								_imageAttribute = new System.Drawing.Imaging.ImageAttributes();
-                                _imageAttribute.SetColorKey(Color.Magenta, Color.Magenta);
-                                g.DrawImage(mi.Image, rect, 0, 0, rect.Width, rect.Height, 
-                                    GraphicsUnit.Pixel, _imageAttribute);
+								// Icons use magenta as the transparent colour, in attributes of their
+								// own, so the check mark keeps its white key.
+								using (System.Drawing.Imaging.ImageAttributes iconAttribute = new System.Drawing.Imaging.ImageAttributes())
+								{
+									iconAttribute.SetColorKey(Color.Magenta, Color.Magenta);
+									g.DrawImage(mi.Image, rect, 0, 0, rect.Width, rect.Height, 
+										GraphicsUnit.Pixel, iconAttribute);
+								}
 							}
                         }
 						else if(mi.ImageSelected != null)
@@ -414,10 +416,12 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 							rect.Width = (int)_imageSize.Width;
 							rect.Height = (int)_imageSize.Height;
 
-							_imageAttribute = new System.Drawing.Imaging.ImageAttributes();
-							_imageAttribute.SetColorKey(Color.Magenta, Color.Magenta);
-							g.DrawImage(mi.ImageSelected, rect, 0, 0, rect.Width, rect.Height, 
-                                GraphicsUnit.Pixel, _imageAttribute);
+							using (System.Drawing.Imaging.ImageAttributes iconAttribute = new System.Drawing.Imaging.ImageAttributes())
+							{
+								iconAttribute.SetColorKey(Color.Magenta, Color.Magenta);
+								g.DrawImage(mi.ImageSelected, rect, 0, 0, rect.Width, rect.Height, 
+									GraphicsUnit.Pixel, iconAttribute);
+							}
 						}
 
 						//draw the text centered between the two items, but after pushing it right by XoffSet

@@ -205,6 +205,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                         _bitmapDlbBuf.Dispose();
                     }
 
+                    _imageAttributes.Dispose();
                     _penBorder.Dispose();
                     _solidBrush.Dispose();
                     _brushBackColorPressed.Dispose();
@@ -311,6 +312,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                     ButtonClicked(btRow, EventArgs.Empty);
                 }
             }
+            // The gesture is over, so a later press on no key cannot click this one.
+            _btSel = null;
 
             base.OnMouseUp(e);
             // A full invalidate repaints every key in its unchecked state, because GetButton has

@@ -1171,7 +1171,8 @@ namespace  DRAVEVIO.Robotics.Tps.Windows.Forms
                         }
                         break;
                     case ScrollType.Down:
-                        if ((this._currentScrollIndex + 1) * _rowHeight < this.Height)
+                        // Steps one row while the text below the control is at least a row.
+                        if ((this._currentScrollIndex + 1) * _rowHeight <= _textHeight - this.Height)
                         {
                             this._currentScrollIndex++;
                             OnScopeChanged();
@@ -1288,12 +1289,15 @@ namespace  DRAVEVIO.Robotics.Tps.Windows.Forms
 
                 // A backward drag is stored as a forward selection, with the start moved down to
                 // the lower end and the direction reset to 1. For example, an anchor at index 10
-                // dragged back 4 characters gives start 6 and length 4.
+                // dragged back 4 characters gives start 6 and length 4. A forward drag starts at
+                // the anchor.
                 if (_selectionDirection == -1)
                 {
                     _selectionStart = this.GetIndexByTextPos(_selStartPos) - _selectionLength;
                     _selectionDirection = 1;
                 }
+                else
+                    _selectionStart = this.GetIndexByTextPos(_selStartPos);
                 this.Invalidate();
             }
         }
@@ -1320,12 +1324,14 @@ namespace  DRAVEVIO.Robotics.Tps.Windows.Forms
                 int top = rect.Top;
 
                 // The row is the offset from the text top divided by the character height, plus
-                // the scroll index, clamped to the last row. For example, y 40, top 1, height 13
-                // and scroll 5 give row 8.
+                // the scroll index, clamped to the first and the last row. For example, y 40, top
+                // 1, height 13 and scroll 5 give row 8.
                 int lineIndex = (int)((y - top) / this._sizeOfOneChar.Height);
                 textpos.Y = lineIndex + _currentScrollIndex;
                 if (textpos.Y >= this._textBuffer.Count)
                     textpos.Y = this._textBuffer.Count - 1;
+                if (textpos.Y < 0)
+                    textpos.Y = 0;
 
                 string txt = this.Text;
                 if (_wordWrap || this._multiLineText)
@@ -1680,10 +1686,10 @@ namespace  DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <param name="length"> Length of text from the start position selected.</param>
         public void Select(int start, int length)
         {
-            // A start or length out of range is ignored with no error.
+            // A start or length out of range, or a range past the end, is ignored with no error.
             if (start < 0 || start > this.TextLength)
                 return;
-            if (length < 0 || length > this.TextLength)
+            if (length < 0 || start + length > this.TextLength)
                 return;
             _selectionStart = start;
             _selectionLength = length;

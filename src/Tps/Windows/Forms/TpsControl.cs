@@ -744,8 +744,6 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                 throw new ObjectDisposedException(this.GetType().ToString(), "RegisterNotification");
             }
 
-            // Weak references whose targets are gone are pruned before a new registration.
-            RemoveNotifications();
             try
             {
                 ctrl = FindView();
@@ -754,7 +752,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             {
                 ExceptionHandler.GenerateException(this, "RegisterNotification", sysex);
             }
-            if (ctrl != null)
+            // FindView falls back to this control when no ancestor is a view; that is no view.
+            if (ctrl != null && ctrl != this)
             {
                 TpsControl tpsView = ctrl as TpsControl;
                 if (tpsView != null)
@@ -766,14 +765,16 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             }
             else
             {
-                // Only reached when FindView returns null; FindView falls back to this control, so
-                // in practice this is hit only when FindView itself fails.
+                // Reached when no ancestor is an activation view.
                 throw new InvalidOperationException("The control is not associated with a view that supports activation.");
             }
         }
 
         internal void AddNotification(TpsControl item)
         {
+            // Weak references whose targets are gone are pruned from this view's list before a
+            // new registration.
+            RemoveNotifications();
             bool doAdd = true;
             // A weak reference, so registering does not keep a child control alive.
             WeakReference wr = new WeakReference(item);

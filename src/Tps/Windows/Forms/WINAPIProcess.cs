@@ -30,9 +30,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			// Flag 2 requests a process snapshot, and process id 0 means the whole system.
 			int snapshot = CreateToolhelp32Snapshot(2, 0);
 			ProcessEntry32 entry = new ProcessEntry32();
-			// The size must be set before enumeration. 296 matches this struct's layout with a
-			// 256-character name.
-			entry.dwSize = 296;
+			// The size must be set before enumeration: the size this struct marshals to, 296 bytes
+			// in a 32-bit process.
+			entry.dwSize = (uint)Marshal.SizeOf(typeof(ProcessEntry32));
 			string name = string.Empty;
 			// Enumeration starts with Process32Next, so the first entry of the snapshot is never
 			// examined.
@@ -88,10 +88,10 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			public int pcPriClassBase;
 			public uint dwFlags;
 			/// <summary>
-			/// ByValTStr with 256 chars must match the native fixed buffer, or the offsets of later
-			/// reads will drift.
+			/// ByValTStr with 260 (MAX_PATH) chars must match the native fixed buffer, or the
+			/// offsets of later reads will drift.
 			/// </summary>
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
 			public string szExeFile;
 		}
 	}
