@@ -668,19 +668,7 @@ namespace DRAVEVIO.Robotics.BootServer
         {
             EventServer eventServer = null;
 
-            // The lock objects are created with the class, so every thread locks the same ones
-            // and these checks find them set.
-            if (_lockObj == null)
-            {
-                _lockObj = new object();
-            }
-
-            // Create lock object.
-            if (_lockSubList == null)
-            {
-                _lockSubList = new object();
-            }
-            
+            // The lock objects are created with the class, so every thread locks the same ones.
             lock(_lockObj)
             {
                 // Only a weak reference is kept. Once no caller holds the server, it can be

@@ -521,11 +521,6 @@ namespace DRAVEVIO.Robotics.Dcl
         /// </summary>
         protected StaticDelegateBase()
         {
-            if(null == s_allStaticDelegateBaseObjects)
-            {
-                s_allStaticDelegateBaseObjects = new ArrayList();
-                s_lockObj = new object();
-            }
             lock(s_lockObj)
             {
                 s_allStaticDelegateBaseObjects.Add(new WeakReference(this));
