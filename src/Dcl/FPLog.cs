@@ -90,7 +90,7 @@ namespace DRAVEVIO.Robotics.Dcl
 					{
                         // The sender is null and the arguments carry no data. Listeners must
                         // re-read the log through Count and Get.
-                        eh((FPLog)null, new FPLogEventArgs());
+                        eh(null, new FPLogEventArgs());
 					} 
 					catch (Exception e) 
 					{

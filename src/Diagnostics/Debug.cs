@@ -20,7 +20,7 @@ namespace DRAVEVIO.Robotics.Diagnostics
                 // AdaptBoot.dll.
                 if (PlatformID.WinCE == Environment.OSVersion.Platform)
                 {
-                    Trace2(msg);
+                    AdaptTrace(msg);
                 }
                      else
                     {
@@ -121,7 +121,7 @@ namespace DRAVEVIO.Robotics.Diagnostics
         }
 
         [DllImport("AdaptBoot.dll", EntryPoint = "AdaptTrace", CharSet = CharSet.Unicode)]
-        private extern static void Trace2(string msg);
+        private extern static void AdaptTrace(string msg);
     }
 
     /// <summary>
@@ -177,7 +177,7 @@ namespace DRAVEVIO.Robotics.Diagnostics
                 }
                 if (type != null)
                 {
-                    obj = (object)assemblyobj.CreateInstance("System.Diagnostics.StackTrace");
+                    obj = assemblyobj.CreateInstance("System.Diagnostics.StackTrace");
                 }
                 if (obj != null)
                 {
@@ -244,7 +244,7 @@ namespace DRAVEVIO.Robotics.Diagnostics
                     }
                     if (type != null)
                     {
-                        obj = (object)assemblyobj.CreateInstance("System.Diagnostics.StackTrace");
+                        obj = assemblyobj.CreateInstance("System.Diagnostics.StackTrace");
                     }
                     if (obj != null)
                     {

@@ -90,8 +90,7 @@ namespace DRAVEVIO.Robotics.Diagnostics
             {
                 // Any failure, including a missing DLL, is rethrown as a plain Exception carrying
                 // ex.ToString() in its message. It is not attached as InnerException.
-                System.Exception convertEx = new Exception("Exception in DRAVEVIO.Robotics.Diagnostics::GetMemoryInfo(),error:" + ex.ToString());
-                throw convertEx;
+                throw new Exception("Exception in DRAVEVIO.Robotics.Diagnostics::GetMemoryInfo(),error:" + ex.ToString());
             }
         }
 
@@ -142,8 +141,7 @@ namespace DRAVEVIO.Robotics.Diagnostics
             }
             catch(Exception ex)
             {
-                System.Exception convertEx = new Exception("Exception in DRAVEVIO.Robotics.Diagnostics::GetDiskInfo(),error:" + ex.ToString());
-                throw convertEx;
+                throw new Exception("Exception in DRAVEVIO.Robotics.Diagnostics::GetDiskInfo(),error:" + ex.ToString());
             }
         }
     }

@@ -71,7 +71,7 @@ namespace DRAVEVIO.Robotics.Diagnostics
             {
                 lock (_lockObj)
                 {
-                    string tmp = String.Empty;
+                    string stackTrace = String.Empty;
 
                     // Only level 2 stores trace text. Other levels store an empty string.
                     if (_objectTrackingLevel == 2)
@@ -82,11 +82,11 @@ namespace DRAVEVIO.Robotics.Diagnostics
                         }
                         catch (Exception e)
                         {
-                            tmp = e.StackTrace;
+                            stackTrace = e.StackTrace;
                         }
                     }
 
-                    _objects.Add(new ObjectTrackerObject(obj, tmp));
+                    _objects.Add(new ObjectTrackerObject(obj, stackTrace));
 
                     _cleanupcounter++;
 
