@@ -204,17 +204,17 @@ namespace DRAVEVIO.Robotics.BootServer
                 // These codes map to rejection-type errors and go through the mapped error path;
                 // every other negative code becomes a plain GeneralException carrying the URL,
                 // property and argument.
-                if ((hRes == -1073478639) ||
-                    (hRes == -1073478638) ||
-                    (hRes == -1073478654) ||
-                    (hRes == -1073478655) ||
-                    (hRes == -1073478653) ||
-                    (hRes == -1073445851) ||
-                    (hRes == -1073445881) ||
-                    (hRes == -1073445867) ||
-                    (hRes == -1073445859) ||
-                    (hRes == -1073445859) ||
-                    (hRes == -1073445862))
+                if ((hRes == unchecked((int)ReturnCodeRobAPI.ROB_E_CONTROLLER_NOT_PRESENT)) ||
+                    (hRes == unchecked((int)ReturnCodeRobAPI.ROB_E_NETSCAN_ID_REMOVED)) ||
+                    (hRes == unchecked((int)ReturnCodeRobAPI.ROB_E_CONNECT)) ||
+                    (hRes == unchecked((int)ReturnCodeRobAPI.ROB_E_NOTCONNECTED)) ||
+                    (hRes == unchecked((int)ReturnCodeRobAPI.ROB_E_TIMEOUT)) ||
+                    (hRes == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_SYSFAIL_REJECT)) ||
+                    (hRes == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_REJECT)) ||
+                    (hRes == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_UAS_REJECT)) ||
+                    (hRes == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_MASTER_REJECT)) ||
+                    (hRes == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_MASTER_REJECT)) ||
+                    (hRes == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_RESOURCE_HELD)))
                 {
                     ExceptionHelp.GenerateException(this, "Send", (ReturnCodeRobAPI)hRes, new ReturnCodeRobAPI[]{ReturnCodeRobAPI.SYS_CTRL_E_REJECT,
                                                                                                                ReturnCodeRobAPI.SYS_CTRL_E_UAS_REJECT,

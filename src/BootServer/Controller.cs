@@ -191,21 +191,21 @@ namespace DRAVEVIO.Robotics.BootServer
 
 					if (_noOfInstances == 1)
 					{
-						uint clientId = 0;
+						uint netId = 0;
 						ControllerType controllerType = ControllerType.Unknown;
 						BootLevel bootLevel = BootLevel.Unknown;
 
 						// A negative return code means the connection failed. The code is kept in
 						// retError and turned into an exception after the try block, outside the
 						// lock.
-						if ((retError = AdaptController.Connect(Url, ref _clientId, ref clientId, ref controllerType, ref bootLevel)) >= 0)
+						if ((retError = AdaptController.Connect(Url, ref _clientId, ref netId, ref controllerType, ref bootLevel)) >= 0)
 						{
 							if (_eServer == null)
 							{
 								_eServer = EventServer.CreateEventServer();
 							}
 
-							_netId = clientId.ToString();
+							_netId = netId.ToString();
 							DclBase.ControllerType = controllerType;
 
 							// The command server is created only when a client id is known.
@@ -249,7 +249,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 }
                 base.Dispose(true);
 
-                ExceptionHelp.GenerateException("Controller.cs", "Controller", (ReturnCodeRobAPI) (uint) retError, null,
+                ExceptionHelp.GenerateException("Controller.cs", "Controller", (ReturnCodeRobAPI)retError, null,
                                                 AdaptController.GetLastErrorGeneral(
                                                     retError));
             }
@@ -681,7 +681,7 @@ namespace DRAVEVIO.Robotics.BootServer
                                               };
 
                 ExceptionHelp.GenerateException(this, "Logon",
-                                                (ReturnCodeRobAPI) (uint) iRet,
+                                                (ReturnCodeRobAPI)iRet,
                                                 retArray,
                                                 AdaptController.GetLastError(
                                                     _clientId, iRet));
@@ -828,7 +828,7 @@ namespace DRAVEVIO.Robotics.BootServer
                                               };
 
                 ExceptionHelp.GenerateException(this, "LogOff",
-                                                (ReturnCodeRobAPI) (uint) err,
+                                                (ReturnCodeRobAPI)err,
                                                 retArray,
                                                 AdaptController.
                                                     GetLastError(
@@ -1102,9 +1102,9 @@ namespace DRAVEVIO.Robotics.BootServer
                 }
                 catch (GeneralException excg)
                 {
-                    // This specific HResult is treated as "no system selected" and yields an empty
+                    // SYS_CTRL_E_NO_DATA is treated as "no system selected" and yields an empty
                     // name. Any other GeneralException is rethrown to the handler below.
-                    if (excg.HResult == -1073445883)
+                    if (excg.HResult == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_NO_DATA))
                     {
                         strXmlResult = string.Empty;
                     }
@@ -1228,10 +1228,10 @@ namespace DRAVEVIO.Robotics.BootServer
                 // MO=/REMOVABLE_MEDIA & CF=/CF_DISK
                 if (all)
                 {
-                    string[] diir = System.IO.Directory.GetDirectories("/");
+                    string[] directories = System.IO.Directory.GetDirectories("/");
                     ArrayList usbs = new ArrayList(4);
 
-                    foreach (string dir in diir)
+                    foreach (string dir in directories)
                     {
                         if (dir.StartsWith("/USB"))
                         {
@@ -1252,7 +1252,7 @@ namespace DRAVEVIO.Robotics.BootServer
                         // three flags where "1" means true. Any other shape aborts the whole call
                         // through the exception below.
                         string[] storageInfo = strTokens[count].Split(';');
-                        StorageDeviceType sdt = StorageDeviceType.Unknown;
+                        StorageDeviceType deviceType = StorageDeviceType.Unknown;
 
                         if (storageInfo.Length == 5)
                         {
@@ -1260,16 +1260,16 @@ namespace DRAVEVIO.Robotics.BootServer
                             {
                                 // An unknown type name falls back to Unknown instead of dropping
                                 // the device.
-                                sdt = (StorageDeviceType)Enum.Parse(typeof(StorageDeviceType), storageInfo[1], true);
+                                deviceType = (StorageDeviceType)Enum.Parse(typeof(StorageDeviceType), storageInfo[1], true);
                             }
                             catch (Exception)
                             {
-                                sdt = StorageDeviceType.Unknown;
+                                deviceType = StorageDeviceType.Unknown;
                             }
-                            devices.Add(new StorageDeviceInfo(storageInfo[0], sdt,
-                                (storageInfo[2] == "1" ? true : false),
-                                (storageInfo[3] == "1" ? true : false),
-                                (storageInfo[4] == "1" ? true : false)));
+                            devices.Add(new StorageDeviceInfo(storageInfo[0], deviceType,
+                                storageInfo[2] == "1",
+                                storageInfo[3] == "1",
+                                storageInfo[4] == "1"));
                         }
                         else
                         {
@@ -1430,10 +1430,8 @@ namespace DRAVEVIO.Robotics.BootServer
                         break;
                 }
 
-                string strXmlParamNames = strRestartMode;
-
                 _cServer.Set(this.Url, "Restart",
-                                  strXmlParamNames);
+                                  strRestartMode);
 			}
 			catch (Exception exc)
 			{
@@ -1929,18 +1927,17 @@ namespace DRAVEVIO.Robotics.BootServer
                         string evStatus = splitdata[1];
                         string evReason = splitdata[2];
 
-                        // The names are swapped: iStatus holds the reason and ievStatus the
-                        // status. Status Available gives Connected. Otherwise, reason
-                        // CtrlLostRestart gives Restarting, and anything else gives Disconnected.
-                        int iStatus = Convert.ToInt32(evReason);
-                        int ievStatus = Convert.ToInt32(evStatus);
+                        // Status Available gives Connected. Otherwise, reason CtrlLostRestart
+                        // gives Restarting, and anything else gives Disconnected.
+                        int iReason = Convert.ToInt32(evReason);
+                        int iStatus = Convert.ToInt32(evStatus);
                         ConnectionStatus status = ConnectionStatus.Connected;
 
-                        if (ievStatus == (int)NetEventStatus.CtrlAvailable)
+                        if (iStatus == (int)NetEventStatus.CtrlAvailable)
                         {
                             status = ConnectionStatus.Connected;
                         }
-                        else if (iStatus == (int)NetEventReason.CtrlLostRestart)
+                        else if (iReason == (int)NetEventReason.CtrlLostRestart)
                         {
                             status = ConnectionStatus.Restarting;
                         }

@@ -194,13 +194,13 @@ namespace DRAVEVIO.Robotics.BootServer
             string er = string.Format("RobAPI return code: {0}", hRes.ToString());
             try
 		    {
-			    IntPtr jum = new IntPtr(0);
-                if (GetLastErrorInfo(client, ref jum) >= 0)
+			    IntPtr refName = new IntPtr(0);
+                if (GetLastErrorInfo(client, ref refName) >= 0)
 			    {
                     // The native string must be released with FreeString after it has been copied,
                     // or the buffer leaks.
-                    er = Marshal.PtrToStringUni(jum);
-				    FreeString(jum);
+                    er = Marshal.PtrToStringUni(refName);
+				    FreeString(refName);
 			    }
             }
             catch (Exception)
@@ -220,13 +220,13 @@ namespace DRAVEVIO.Robotics.BootServer
             string er = string.Format("RobAPI return code: {0}", hRes.ToString());
             try
 		    {
-			    IntPtr jum = new IntPtr(0);
-                if (GetLastErrorInfoGeneral(ref jum) >= 0)
+			    IntPtr refName = new IntPtr(0);
+                if (GetLastErrorInfoGeneral(ref refName) >= 0)
 			    {
                     // Same contract as GetLastError, but this version needs no client token, so it
                     // can be used before Connect succeeds.
-                    er = Marshal.PtrToStringUni(jum);
-				    FreeString(jum);
+                    er = Marshal.PtrToStringUni(refName);
+				    FreeString(refName);
 			    }
             }
             catch (Exception)
@@ -751,7 +751,7 @@ namespace DRAVEVIO.Robotics.BootServer
             if (hRes < 0)
             {               
                 GC.SuppressFinalize(this);
-                ExceptionHelp.GenerateException(this, "EventServer", (ReturnCodeRobAPI)(uint)hRes,
+                ExceptionHelp.GenerateException(this, "EventServer", (ReturnCodeRobAPI)hRes,
                     null, AdaptEvent.GetLastErrorGeneral(hRes));
             }
         }
@@ -805,7 +805,7 @@ namespace DRAVEVIO.Robotics.BootServer
                                     AdaptEvent.Disconnect(_client);
                                 }
                                 _bConnected = false;
-                                _client = (int) -1;
+                                _client = -1;
                             }
                         }
                         // A negative count means Dispose was called more often than
@@ -941,8 +941,7 @@ namespace DRAVEVIO.Robotics.BootServer
 					// The flag is set back to true because an earlier CloseThread or DisposeAll
 					// may have cleared it.
 					_bContinue = true;
-					ThreadStart ts = new ThreadStart(GetEvents);
-					_wThread = new Thread(ts);
+					_wThread = new Thread(new ThreadStart(GetEvents));
 					_wThread.Name = "EventListener";
 					// The thread is a foreground thread, because IsBackground is never set. The
 					// process cannot exit until GetEvents leaves its loop.
@@ -1100,7 +1099,6 @@ namespace DRAVEVIO.Robotics.BootServer
                         // incrementing counter, so a duplicate would only appear after that
                         // counter wraps around.
                         _subscriptions.Add(sub.Userdef, found);
-                        int cnt = _subscriptions.Count;
                     }
                 }
             }
@@ -1379,7 +1377,7 @@ namespace DRAVEVIO.Robotics.BootServer
                     uint tick = 0;
                     //---------------------------
                     // Indicates the wait was aborted:
-                    const int WaitAborted = -2147467260;
+                    const int WaitAborted = unchecked((int)ReturnCodeRobAPI.E_ABORT);
                     //---------------------------
                     // Wait longer intervals to avoid reading too many 0-events caused by server side timeout.
                     int hRes = AdaptEvent.WaitForEvent(_client, 10000, ref uid, out refData, ref len, ref time, ref status, ref tick);
@@ -1464,7 +1462,7 @@ namespace DRAVEVIO.Robotics.BootServer
                         {
                             // Casting a negative hRes through uint keeps its bit pattern, so it
                             // maps onto the ReturnCodeRobAPI values.
-                            ExceptionHelp.GenerateException( this, "GetEvents", (ReturnCodeRobAPI)(uint)hRes,
+                            ExceptionHelp.GenerateException( this, "GetEvents", (ReturnCodeRobAPI)hRes,
                                 null, AdaptEvent.GetLastError(_client, hRes));
                         }
                     }
@@ -1542,7 +1540,7 @@ namespace DRAVEVIO.Robotics.BootServer
 					{
                         uint cookie = 0;
                         hRes = AdaptEvent.Subscribe(_client, sub.Url, sub.Property, sub.Argument, sub.Polltime, 
-                                                        sub.Data ? true : false, sub.Userdef, sub.Filter, ref cookie);
+                                                        sub.Data, sub.Userdef, sub.Filter, ref cookie);
                         if (hRes >= 0)
                         {
                             item.Cookie = cookie;
@@ -1565,10 +1563,10 @@ namespace DRAVEVIO.Robotics.BootServer
 			}
             // Process errors.
 			//---------------------------
-            // Failures with code -1073445851 are only traced, not reported:
-            if (hRes < 0 && hRes != -1073445851)
+            // SYS_CTRL_E_SYSFAIL_REJECT failures are only traced, not reported:
+            if (hRes < 0 && hRes != unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_SYSFAIL_REJECT))
             {
-                ExceptionHelp.GenerateException(this, "Subscribe", (ReturnCodeRobAPI)(uint)hRes,
+                ExceptionHelp.GenerateException(this, "Subscribe", (ReturnCodeRobAPI)hRes,
                     new ReturnCodeRobAPI[]{ ReturnCodeRobAPI.SYS_CTRL_E_FAIL}, AdaptEvent.GetLastError(_client, hRes));
             }
 		}
@@ -1623,7 +1621,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			}
             if (hRes < 0)
             {
-                ExceptionHelp.GenerateException(this, "SubscribeNet", (ReturnCodeRobAPI)(uint)hRes,
+                ExceptionHelp.GenerateException(this, "SubscribeNet", (ReturnCodeRobAPI)hRes,
                     new ReturnCodeRobAPI[]{ ReturnCodeRobAPI.SYS_CTRL_E_FAIL}, AdaptEvent.GetLastError(_client, hRes));
             }
 		}
