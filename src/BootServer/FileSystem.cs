@@ -22,7 +22,7 @@ namespace DRAVEVIO.Robotics.BootServer
         private static string _env_internal;
         private static string _env_system;
         private static string _env_release;
-        private List<StorageDeviceInfo> li;
+        private List<StorageDeviceInfo> _storageDevices;
 
         /// <summary>
         /// Constructor for the FileSystem object. It is prefered to use the
@@ -139,7 +139,7 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 // Cancels the operation for this client only. The static Abort covers all
                 // operations.
-                hr = AdaptFileSystem.Abort((int)_clientId);
+                hr = AdaptFileSystem.Abort(_clientId);
             }
             catch (Exception e)
             {
@@ -338,7 +338,7 @@ namespace DRAVEVIO.Robotics.BootServer
             try
             {
                 IntPtr ptrCurDir = new IntPtr(0);
-                hr = AdaptFileSystem.AdtGetCurrentDirectory((int)_clientId, ref ptrCurDir);
+                hr = AdaptFileSystem.AdtGetCurrentDirectory(_clientId, ref ptrCurDir);
                 if (hr >= 0)
                 {
                     // The native string is copied before it is freed.
@@ -389,7 +389,7 @@ namespace DRAVEVIO.Robotics.BootServer
                     bExist = DirectoryExists(path);
                     if (!bExist)
                     {
-                        hr = AdaptFileSystem.AdtCreateDirectory((int)_clientId, path);
+                        hr = AdaptFileSystem.AdtCreateDirectory(_clientId, path);
                     }
                 }
             }
@@ -406,8 +406,7 @@ namespace DRAVEVIO.Robotics.BootServer
             if (bExist)
             {
                 string desc = string.Format("Directory already exist.");
-                int hresult = -1073438712;
-                throw new GeneralException(hresult, "CreateDirectory", this.GetType().ToString(), desc);
+                throw new GeneralException(unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_DIR_EXIST), "CreateDirectory", this.GetType().ToString(), desc);
             }
             if (hr < 0)
             {
@@ -469,7 +468,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 IntPtr p = new IntPtr(0);
                 // The controller search result is matched by name, case-insensitively. The "." and
                 // ".." entries are skipped so they never match a file name.
-                hr = AdaptFileSystem.AdtSearch((int)_clientId, fullPath, ref p, ref files, ref itemSize);
+                hr = AdaptFileSystem.AdtSearch(_clientId, fullPath, ref p, ref files, ref itemSize);
                 if (hr >= 0)
                 {
                     if (files > 0)
@@ -613,13 +612,13 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 // The device list is kept in a field. The first fixed device gives the root, and
                 // if there is none the root is empty.
-                li = controller.GetStorageDevices();
-                foreach (StorageDeviceInfo deviceInfo in li)
+                _storageDevices = controller.GetStorageDevices();
+                foreach (StorageDeviceInfo deviceInfo in _storageDevices)
                 {
                     StorageDeviceType type = deviceInfo.Type;
                     if ((type == StorageDeviceType.Fixed))
                     {
-                        root = deviceInfo.Name.ToString();
+                        root = deviceInfo.Name;
                         break;
                     }
                 }
@@ -892,7 +891,7 @@ namespace DRAVEVIO.Robotics.BootServer
                         else
                         {
                             int bExist = 0;
-                            int hr = AdaptFileSystem.AdtDirectoryExists((int)_clientId, ctrlName, ref bExist);
+                            int hr = AdaptFileSystem.AdtDirectoryExists(_clientId, ctrlName, ref bExist);
                             if (hr < 0)
                             {
                                 if (hr != unchecked((int)ReturnCodeRobAPI.ROB_E_REMOTE_FILE_NOT_FOUND))
@@ -905,7 +904,7 @@ namespace DRAVEVIO.Robotics.BootServer
                             }
                             else
                             {
-                                bStatus = (bExist == 0 ? false : true);
+                                bStatus = bExist != 0;
                             }
                         }
                     }
@@ -976,7 +975,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 {
                     // The controller removes the directory recursively, matching the local
                     // Directory.Delete(path, true).
-                    hr = AdaptFileSystem.AdtRemoveDirectory((int)_clientId, path, true);
+                    hr = AdaptFileSystem.AdtRemoveDirectory(_clientId, path, true);
                 }
             }
             catch (Exception e) 
@@ -1016,7 +1015,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 }
                 else
                 {
-                    hr = AdaptFileSystem.AdtRemoveFile((int)_clientId, path);
+                    hr = AdaptFileSystem.AdtRemoveFile(_clientId, path);
                 }
             }
             catch (Exception e)
@@ -1037,19 +1036,19 @@ namespace DRAVEVIO.Robotics.BootServer
             int hr = 0;
             try
             {
-                bool ijobSrc = IsLocalUSB(srcPath);
-                bool ijobDst = IsLocalUSB(destPath);
+                bool src = IsLocalUSB(srcPath);
+                bool dst = IsLocalUSB(destPath);
                 
                 // Any non-USB source is fetched with AdtGetFile, whatever the destination. A USB
                 // source is copied locally to a USB destination or put to the controller
                 // otherwise.
-                if (!ijobSrc)
+                if (!src)
                 {
-                    hr = AdaptFileSystem.AdtGetFile((int)_clientId, srcPath, destPath);
+                    hr = AdaptFileSystem.AdtGetFile(_clientId, srcPath, destPath);
                 }
                 else
                 {
-                    if (ijobDst)
+                    if (dst)
                     {
                         try
                         {
@@ -1062,7 +1061,7 @@ namespace DRAVEVIO.Robotics.BootServer
                     }
                     else
                     {
-                        hr = AdaptFileSystem.AdtPutFile((int)_clientId, srcPath, destPath);
+                        hr = AdaptFileSystem.AdtPutFile(_clientId, srcPath, destPath);
                     }
                 }
             }
@@ -1099,15 +1098,15 @@ namespace DRAVEVIO.Robotics.BootServer
                 // directory, and the routing below is chosen from those joined paths.
                 string localFile = CreatePath(_localDirectory.ToString(), destName);
                 string remoteFile = CreatePath(_currentDirectory.ToString(), srcName);
-                bool ijobSrc = IsLocalUSB(remoteFile);
-                bool ijobDst = IsLocalUSB(localFile);
-                if (!ijobSrc)
+                bool src = IsLocalUSB(remoteFile);
+                bool dst = IsLocalUSB(localFile);
+                if (!src)
                 {
-                    hr = AdaptFileSystem.AdtGetFile((int)_clientId, remoteFile, localFile);
+                    hr = AdaptFileSystem.AdtGetFile(_clientId, remoteFile, localFile);
                 }
                 else
                 {
-                    if (ijobDst)
+                    if (dst)
                     {
                         try
                         {
@@ -1120,7 +1119,7 @@ namespace DRAVEVIO.Robotics.BootServer
                     }
                     else
                     {
-                        hr = AdaptFileSystem.AdtPutFile((int)_clientId, remoteFile, localFile);
+                        hr = AdaptFileSystem.AdtPutFile(_clientId, remoteFile, localFile);
                     }
                 }
             }
@@ -1158,44 +1157,44 @@ namespace DRAVEVIO.Robotics.BootServer
             int hr = 0;
             try
             {
-                bool ijobSrc = IsLocalUSB(srcPath);
-                bool ijobDst = IsLocalUSB(destPath);
+                bool src = IsLocalUSB(srcPath);
+                bool dst = IsLocalUSB(destPath);
                 // Transfers that involve a USB side or a "ctrl:" destination go through this fixed
                 // local temporary file. Any existing file there is overwritten and then deleted.
-                string p = "/Temp/save.ext";
-                if (!ijobDst)
+                string tempFile = "/Temp/save.ext";
+                if (!dst)
                 {
-                    if (ijobSrc ||IsCtrlPath(destPath))
+                    if (src ||IsCtrlPath(destPath))
                     {
                         // JOB 
                         // From PC to Controller struct
-                        System.IO.File.Copy(srcPath, p, true);
-                        hr = AdaptFileSystem.AdtPutFile((int)_clientId, p, destPath);// put file
-                        System.IO.File.Delete(p);
+                        System.IO.File.Copy(srcPath, tempFile, true);
+                        hr = AdaptFileSystem.AdtPutFile(_clientId, tempFile, destPath);// put file
+                        System.IO.File.Delete(tempFile);
                     }
                     else
                     {
                         // RAPID
-                        hr = AdaptFileSystem.AdtPutFile((int)_clientId, srcPath, destPath); // put file
+                        hr = AdaptFileSystem.AdtPutFile(_clientId, srcPath, destPath); // put file
                         // If a direct put fails, a controller-side copy is tried. The error from
                         // the copy decides the result.
                         if (hr < 0)
                         {
-                            hr = AdaptFileSystem.AdtCopyFileEx((int)_clientId, srcPath, destPath);
+                            hr = AdaptFileSystem.AdtCopyFileEx(_clientId, srcPath, destPath);
                         }
                     }
                 }
                 else
                 {
-                    if (ijobSrc)
+                    if (src)
                     {
                         // JOB
                         // From PC to Controller struct = copy to temp folder and get from there
                         try
                         {
-                            System.IO.File.Copy(srcPath, p, true);
-                            System.IO.File.Copy(p, destPath, true);
-                            System.IO.File.Delete(p);
+                            System.IO.File.Copy(srcPath, tempFile, true);
+                            System.IO.File.Copy(tempFile, destPath, true);
+                            System.IO.File.Delete(tempFile);
                         }
                         catch (Exception)
                         {
@@ -1208,17 +1207,17 @@ namespace DRAVEVIO.Robotics.BootServer
                         {
                             // The controller file is fetched to the temporary file first, and only
                             // copied over the destination if the fetch succeeded.
-                            hr = AdaptFileSystem.AdtGetFile((int)_clientId, srcPath, p);	// get file (to "tempFile")
+                            hr = AdaptFileSystem.AdtGetFile(_clientId, srcPath, tempFile);	// get file (to tempFile)
                             if (hr >= 0)
                             {
                                 // copy from temp file to detsination dir (on TPC), overwriting it.
-                                System.IO.File.Copy(p, destPath, true);
-                                System.IO.File.Delete(p);
+                                System.IO.File.Copy(tempFile, destPath, true);
+                                System.IO.File.Delete(tempFile);
                             }
                         }
-                        else if (ijobDst)
+                        else if (dst)
                         {
-                            hr = AdaptFileSystem.AdtGetFile((int)_clientId, srcPath, destPath);
+                            hr = AdaptFileSystem.AdtGetFile(_clientId, srcPath, destPath);
                             // If fetching to USB fails, a plain local copy is tried. Success
                             // clears the error. If the copy fails as well, it is only handled, and
                             // the fetch error stands.
@@ -1277,7 +1276,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 // the source is not removed.
                 if (!dst)
                 {
-                    hr = AdaptFileSystem.AdtRenameFile((int)_clientId, srcPath, destPath);
+                    hr = AdaptFileSystem.AdtRenameFile(_clientId, srcPath, destPath);
                 }
                 else
                 {
@@ -1294,7 +1293,7 @@ namespace DRAVEVIO.Robotics.BootServer
                     }
                     else
                     {
-                        hr = AdaptFileSystem.AdtGetFile((int)_clientId, srcPath, destPath);
+                        hr = AdaptFileSystem.AdtGetFile(_clientId, srcPath, destPath);
                     }
                 }
             }
@@ -1338,10 +1337,10 @@ namespace DRAVEVIO.Robotics.BootServer
                 {
                     if (!src)
                     {
-                        hr = AdaptFileSystem.AdtCopyFileEx((int)_clientId, srcPath, destPath);
+                        hr = AdaptFileSystem.AdtCopyFileEx(_clientId, srcPath, destPath);
                     }
                     else
-                        hr = AdaptFileSystem.AdtPutFile((int)_clientId, srcPath, destPath);
+                        hr = AdaptFileSystem.AdtPutFile(_clientId, srcPath, destPath);
                 }
                 else
                 {
@@ -1358,7 +1357,7 @@ namespace DRAVEVIO.Robotics.BootServer
                     }
                     else
                     {
-                        hr = AdaptFileSystem.AdtGetFile((int)_clientId, srcPath, destPath);
+                        hr = AdaptFileSystem.AdtGetFile(_clientId, srcPath, destPath);
                     }
                 }
             }
@@ -1443,10 +1442,10 @@ namespace DRAVEVIO.Robotics.BootServer
                 {
                     if (!src)
                     {
-                        hr = AdaptFileSystem.AdtCopyDirectoryEx((int)_clientId, srcPath, destPath);
+                        hr = AdaptFileSystem.AdtCopyDirectoryEx(_clientId, srcPath, destPath);
                     }
                     else
-                        hr = AdaptFileSystem.PutDirectory((int)_clientId, srcPath, destPath);
+                        hr = AdaptFileSystem.PutDirectory(_clientId, srcPath, destPath);
                 }
                 else
                 {
@@ -1467,7 +1466,7 @@ namespace DRAVEVIO.Robotics.BootServer
                     }
                     else
                     {
-                        hr = AdaptFileSystem.GetDirectory((int)_clientId, srcPath, destPath);
+                        hr = AdaptFileSystem.GetDirectory(_clientId, srcPath, destPath);
                     }
                 }
             }
@@ -1521,7 +1520,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 FileSystemInfo[] sys = GetFileSystemInfos(path, filter);
                 if (sys.Length > 0)
                 {
-                    List<DclFileInfo> _files = new List<DclFileInfo>(sys.Length);
+                    List<DclFileInfo> fileList = new List<DclFileInfo>(sys.Length);
                     for (int i = 0; i < sys.Length; i++)
                     {
                         FileType type = FileType.File;
@@ -1530,9 +1529,9 @@ namespace DRAVEVIO.Robotics.BootServer
                         {
                             type = FileType.Directory;
                         }
-                        _files.Add(new DclFileInfo(sys[i].Name, path, type, sys[i].Attributes));
+                        fileList.Add(new DclFileInfo(sys[i].Name, path, type, sys[i].Attributes));
                     }
-                    files = _files.ToArray();
+                    files = fileList.ToArray();
                 }
             }
             catch (Exception e)
@@ -1582,8 +1581,8 @@ namespace DRAVEVIO.Robotics.BootServer
                         {
                             // A file's size comes from a second lookup by name in the same
                             // directory.
-                            FileInfo[] fii = info.GetFiles(sys[i].Name);
-                            dcl.Size = fii[0].Length;
+                            FileInfo[] filesWithName = info.GetFiles(sys[i].Name);
+                            dcl.Size = filesWithName[0].Length;
                         }
                         else
                         {
@@ -1790,7 +1789,7 @@ namespace DRAVEVIO.Robotics.BootServer
                     hr = AdaptFileSystem.AdtSearch(_clientId, path, ref p, ref numFiles, ref itemSize);
                     if (hr >= 0)
                     {
-                        List<DclFileInfo> _files = new List<DclFileInfo>(numFiles);
+                        List<DclFileInfo> fileList = new List<DclFileInfo>(numFiles);
                         List<FileX> list = new List<FileX>(numFiles);
 
                         if (numFiles > 0)
@@ -1833,7 +1832,7 @@ namespace DRAVEVIO.Robotics.BootServer
                             // managed FileX values, because the names point into it.
                             AdaptFileSystem.AdtFreeArray(p, numFiles);
 
-                            string temp = Convert.ToString(_currentDirectory);
+                            string directoryPath = Convert.ToString(_currentDirectory);
                             // filter equals path only when the filter was absolute. The directory
                             // given to each entry is then taken from the filter itself, not from
                             // the current directory.
@@ -1841,27 +1840,27 @@ namespace DRAVEVIO.Robotics.BootServer
                             {
                                 // A device name such as "pc:" has no slash; it is read from its start.
                                 int indexOfSlash = Math.Max(path.LastIndexOf('/'), 0);
-                                int lengthOfFIlter = path.Length - indexOfSlash;
-                                if (path.Substring(indexOfSlash, lengthOfFIlter).IndexOf('.') >= 0 || path.Substring(indexOfSlash, lengthOfFIlter).IndexOf('*') >= 0)
+                                int lengthOfFilter = path.Length - indexOfSlash;
+                                if (path.Substring(indexOfSlash, lengthOfFilter).IndexOf('.') >= 0 || path.Substring(indexOfSlash, lengthOfFilter).IndexOf('*') >= 0)
                                 {
-                                    temp = path.Substring(0, indexOfSlash) + "/";
+                                    directoryPath = path.Substring(0, indexOfSlash) + "/";
                                 }
-                                else if (path.Substring(indexOfSlash, lengthOfFIlter).Length == 1)
+                                else if (path.Substring(indexOfSlash, lengthOfFilter).Length == 1)
                                 {
-                                    temp = path;
+                                    directoryPath = path;
                                 }
                                 else
                                 {
-                                    temp = path + "/";
+                                    directoryPath = path + "/";
                                 }
                             }
                             for (int i = 0; i < list.Count; i++)
                             {
-                                DclFileInfo file = new DclFileInfo(list[i].Name, temp, list[i].Type, list[i].Attributes);
-                                _files.Add(file);
+                                DclFileInfo file = new DclFileInfo(list[i].Name, directoryPath, list[i].Type, list[i].Attributes);
+                                fileList.Add(file);
                             }
                         }
-                        files = _files.ToArray();
+                        files = fileList.ToArray();
                     }
                 }
                 else
@@ -1903,7 +1902,7 @@ namespace DRAVEVIO.Robotics.BootServer
                     int numFiles = 0;
                     int itemSize = 0;
                     IntPtr p = new IntPtr(0);
-                    hr = AdaptFileSystem.AdtSearchWithDetails((int)_clientId, path, ref p, ref numFiles, ref itemSize);
+                    hr = AdaptFileSystem.AdtSearchWithDetails(_clientId, path, ref p, ref numFiles, ref itemSize);
                     if (hr >= 0)
                     {
                         files = new DclFileInfoEx[numFiles];
@@ -1920,13 +1919,13 @@ namespace DRAVEVIO.Robotics.BootServer
                                 // GeneralException through the catch below.
                                 files[i] = new DclFileInfoEx(name, _currentDirectory.ToString(), info.Type, info.Attributes);
                                 files[i].Size = info.Size;
-                                files[i].CreationTime = new DateTime((int)info.CreationTime.Year, (int)info.CreationTime.Month,
-                                    (int)info.CreationTime.Day, (int)info.CreationTime.Hour, (int)info.CreationTime.Minute, (int)info.CreationTime.Second);
-                                files[i].LastAccessTime = new DateTime((int)info.LastAccessTime.Year, (int)info.LastAccessTime.Month, (int)info.LastAccessTime.Day,
-                                    (int)info.LastAccessTime.Hour, (int)info.LastAccessTime.Minute, (int)info.LastAccessTime.Second, (int)info.LastAccessTime.MilliSecond);
-                                files[i].LastWriteTime = new DateTime((int)info.LastWriteTime.Year, (int)info.LastWriteTime.Month, (int)info.LastWriteTime.Day,
-                                    (int)info.LastWriteTime.Hour, (int)info.LastWriteTime.Minute, (int)info.LastWriteTime.Second,
-                                    (int)info.LastWriteTime.MilliSecond);
+                                files[i].CreationTime = new DateTime(info.CreationTime.Year, info.CreationTime.Month,
+                                    info.CreationTime.Day, info.CreationTime.Hour, info.CreationTime.Minute, info.CreationTime.Second);
+                                files[i].LastAccessTime = new DateTime(info.LastAccessTime.Year, info.LastAccessTime.Month, info.LastAccessTime.Day,
+                                    info.LastAccessTime.Hour, info.LastAccessTime.Minute, info.LastAccessTime.Second, info.LastAccessTime.MilliSecond);
+                                files[i].LastWriteTime = new DateTime(info.LastWriteTime.Year, info.LastWriteTime.Month, info.LastWriteTime.Day,
+                                    info.LastWriteTime.Hour, info.LastWriteTime.Minute, info.LastWriteTime.Second,
+                                    info.LastWriteTime.MilliSecond);
                                 p2 = NextItem(p2, itemSize);
                             }
                             // Detailed search results are released with AdtFreeInfoArray, not
@@ -1995,13 +1994,13 @@ namespace DRAVEVIO.Robotics.BootServer
 								}
                                 DclFileInfoEx dcl = new DclFileInfoEx(name, _currentDirectory.ToString(), info.Type, info.Attributes);
                                 dcl.Size = info.Size;
-                                dcl.CreationTime = new DateTime((int)info.CreationTime.Year, (int)info.CreationTime.Month,
-                                    (int)info.CreationTime.Day, (int)info.CreationTime.Hour, (int)info.CreationTime.Minute, (int)info.CreationTime.Second);
-                                dcl.LastAccessTime = new DateTime((int)info.LastAccessTime.Year, (int)info.LastAccessTime.Month, (int)info.LastAccessTime.Day,
-                                    (int)info.LastAccessTime.Hour, (int)info.LastAccessTime.Minute, (int)info.LastAccessTime.Second, (int)info.LastAccessTime.MilliSecond);
-                                dcl.LastWriteTime = new DateTime((int)info.LastWriteTime.Year, (int)info.LastWriteTime.Month, (int)info.LastWriteTime.Day,
-                                    (int)info.LastWriteTime.Hour, (int)info.LastWriteTime.Minute, (int)info.LastWriteTime.Second,
-                                    (int)info.LastWriteTime.MilliSecond);
+                                dcl.CreationTime = new DateTime(info.CreationTime.Year, info.CreationTime.Month,
+                                    info.CreationTime.Day, info.CreationTime.Hour, info.CreationTime.Minute, info.CreationTime.Second);
+                                dcl.LastAccessTime = new DateTime(info.LastAccessTime.Year, info.LastAccessTime.Month, info.LastAccessTime.Day,
+                                    info.LastAccessTime.Hour, info.LastAccessTime.Minute, info.LastAccessTime.Second, info.LastAccessTime.MilliSecond);
+                                dcl.LastWriteTime = new DateTime(info.LastWriteTime.Year, info.LastWriteTime.Month, info.LastWriteTime.Day,
+                                    info.LastWriteTime.Hour, info.LastWriteTime.Minute, info.LastWriteTime.Second,
+                                    info.LastWriteTime.MilliSecond);
                                 files.Add(dcl);
                                 p2 = NextItem(p2, itemSize);
                             }
@@ -2048,19 +2047,19 @@ namespace DRAVEVIO.Robotics.BootServer
                     IntPtr p = new IntPtr(0);
                     // The full name is Path and Name joined with no separator, so Path must
                     // already end with '/'.
-                    hr = AdaptFileSystem.AdtGetFileInfo((int)_clientId, fileInfo.Path + fileInfo.Name, ref p, ref itemSize);
+                    hr = AdaptFileSystem.AdtGetFileInfo(_clientId, fileInfo.Path + fileInfo.Name, ref p, ref itemSize);
                     if (hr >= 0)
                     {
                         info = (RobFileInfoEx)Marshal.PtrToStructure(p, info.GetType());
                         string name = Marshal.PtrToStringUni(info.Name);
 
                         fileInfoEx = new DclFileInfoEx(name, _currentDirectory.ToString(), info.Type, info.Attributes);
-                        fileInfoEx.LastAccessTime = new DateTime((int)info.LastAccessTime.Year, (int)info.LastAccessTime.Month, (int)info.LastAccessTime.Day,
-                            (int)info.LastAccessTime.Hour, (int)info.LastAccessTime.Minute, (int)info.LastAccessTime.Second, (int)info.LastAccessTime.MilliSecond);
-                        fileInfoEx.LastWriteTime = new DateTime((int)info.LastWriteTime.Year, (int)info.LastWriteTime.Month, (int)info.LastWriteTime.Day,
-                            (int)info.LastWriteTime.Hour, (int)info.LastWriteTime.Minute, (int)info.LastWriteTime.Second, (int)info.LastWriteTime.MilliSecond);
-                        fileInfoEx.CreationTime = new DateTime((int)info.CreationTime.Year, (int)info.CreationTime.Month, (int)info.CreationTime.Day,
-                            (int)info.CreationTime.Hour, (int)info.CreationTime.Minute, (int)info.CreationTime.Second, (int)info.CreationTime.MilliSecond);
+                        fileInfoEx.LastAccessTime = new DateTime(info.LastAccessTime.Year, info.LastAccessTime.Month, info.LastAccessTime.Day,
+                            info.LastAccessTime.Hour, info.LastAccessTime.Minute, info.LastAccessTime.Second, info.LastAccessTime.MilliSecond);
+                        fileInfoEx.LastWriteTime = new DateTime(info.LastWriteTime.Year, info.LastWriteTime.Month, info.LastWriteTime.Day,
+                            info.LastWriteTime.Hour, info.LastWriteTime.Minute, info.LastWriteTime.Second, info.LastWriteTime.MilliSecond);
+                        fileInfoEx.CreationTime = new DateTime(info.CreationTime.Year, info.CreationTime.Month, info.CreationTime.Day,
+                            info.CreationTime.Hour, info.CreationTime.Minute, info.CreationTime.Second, info.CreationTime.MilliSecond);
                         fileInfoEx.Size = info.Size;
                         // The single info structure is freed only after its name and times have
                         // been copied.
@@ -2071,22 +2070,22 @@ namespace DRAVEVIO.Robotics.BootServer
                 {
                     // A USB path is a local path, looked up as it stands.
                     string sDir = fileInfo.Path;
-                    DirectoryInfo info2 = new DirectoryInfo(sDir);
-                    if (info2.Exists)
+                    DirectoryInfo directoryInfo = new DirectoryInfo(sDir);
+                    if (directoryInfo.Exists)
                     {
-                        FileInfo[] info4 = info2.GetFiles(fileInfo.Name);
-                        if (info4.Length > 0)
+                        FileInfo[] matchingFiles = directoryInfo.GetFiles(fileInfo.Name);
+                        if (matchingFiles.Length > 0)
                         {
                             FileType type = FileType.File;
-                            if (IsDirectory(info4[0].Attributes))
+                            if (IsDirectory(matchingFiles[0].Attributes))
                             {
                                 type = FileType.Directory;
                             }
-                            fileInfoEx = new DclFileInfoEx(fileInfo.Name, fileInfo.Path, type, info4[0].Attributes);
-                            fileInfoEx.Size = info4[0].Length;
-                            fileInfoEx.CreationTime = info4[0].CreationTime;
-                            fileInfoEx.LastAccessTime = info4[0].LastAccessTime;
-                            fileInfoEx.LastWriteTime = info4[0].LastWriteTime;
+                            fileInfoEx = new DclFileInfoEx(fileInfo.Name, fileInfo.Path, type, matchingFiles[0].Attributes);
+                            fileInfoEx.Size = matchingFiles[0].Length;
+                            fileInfoEx.CreationTime = matchingFiles[0].CreationTime;
+                            fileInfoEx.LastAccessTime = matchingFiles[0].LastAccessTime;
+                            fileInfoEx.LastWriteTime = matchingFiles[0].LastWriteTime;
                         }
                     }
                 }
@@ -2265,12 +2264,12 @@ namespace DRAVEVIO.Robotics.BootServer
                 // An index above zero means a device prefix such as "pc:" comes before the first
                 // ":/". The prefix is kept aside so it is never split or trimmed. For "pc:/A/B/"
                 // the prefix is "pc:" and the rest is "/A/B/".
-                int m_firstSlashInPath = fullPath.IndexOf(":/");  // check for absolute path
-                if (m_firstSlashInPath > 0)
+                int firstSlashInPath = fullPath.IndexOf(":/");  // check for absolute path
+                if (firstSlashInPath > 0)
                 {
                     // rempove first slash/ split string
-                    prefixAbspath = fullPath.Substring(0, m_firstSlashInPath + 1);
-                    fullPath = fullPath.Substring(m_firstSlashInPath + 1);
+                    prefixAbspath = fullPath.Substring(0, firstSlashInPath + 1);
+                    fullPath = fullPath.Substring(firstSlashInPath + 1);
                 }
                 fullPath = fullPath.Trim(new char[] { '/' });
                 string[] dirs = fullPath.Split(new char[] { '/' });

@@ -47,7 +47,7 @@ namespace DRAVEVIO.Robotics.BootServer
         {
             get
             {
-                string istr = string.Empty;
+                string extension = string.Empty;
                 try
                 {
                     // Directories and any other non-file types never report an extension, even
@@ -59,18 +59,18 @@ namespace DRAVEVIO.Robotics.BootServer
                     int index = _name.IndexOf('.');
                     if (index != -1)
                     {
-                        istr = _name.Substring(index);
+                        extension = _name.Substring(index);
                     }
                     else
                     {
-                        istr = string.Empty;
+                        extension = string.Empty;
                     }
                 }
                 catch (Exception e)
                 {
                     ExceptionHelp.GenerateException(this, "Get Extension", e);
                 }
-                return istr;
+                return extension;
             }
         }
 

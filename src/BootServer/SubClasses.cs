@@ -289,17 +289,12 @@ namespace DRAVEVIO.Robotics.BootServer
                         if (q.Count < q.Capacity)
                         {
                             q.Enqueue(job);
-                            if (job.Priority == EventPriority.Low)
-                            {
-                            }
                         }
                         else
                         {
                             bOverFlow = true;
                             res = false;
                         }
-                        int fill = q.Count;
-                        int jumps = q.IgnoreCount;
                     }
                 }
                 else
@@ -311,11 +306,11 @@ namespace DRAVEVIO.Robotics.BootServer
                 // that type, so the cast holds for jobs built through Job's constructor.
                 if (bOverFlow)
                 {
-                    EventServer.Notification noteException = (EventServer.Notification)job.Data;
+                    EventServer.Notification notification = (EventServer.Notification)job.Data;
                     NetTrace.Write(string.Format("[Dcl.EventServer] JobQueue.Enqueue - queue {0} is full - Id: {1} {2} [{3}]\n",
                                         jobPriority,
-                                        noteException.Sub.Userdef,
-                                        noteException.ToString(),
+                                        notification.Sub.Userdef,
+                                        notification.ToString(),
                                         job.TickCount));
                 }
             }
