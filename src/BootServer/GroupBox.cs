@@ -65,7 +65,7 @@ namespace DRAVEVIO.Robotics.BootServer
 		/// Cached rendering of the frame. It is redrawn only when the control is resized or when
 		/// _dirty is set, as Title and Font changes do.
 		/// </summary>
-		private Bitmap _bitmapDlbBuf;
+		private Bitmap _bitmapDblBuf;
 
 		/// <summary>
 		/// Constructs a new instance of the <see cref="GroupBox"/> class.
@@ -91,28 +91,28 @@ namespace DRAVEVIO.Robotics.BootServer
 				return;
 
 			// check recreate the drawing image
-			if( (_bitmapDlbBuf == null) || (_bitmapDlbBuf.Size != ClientSize) )
+			if( (_bitmapDblBuf == null) || (_bitmapDblBuf.Size != ClientSize) )
 			{
 				// The old buffer is disposed before replacing it, so each resize does not leak a
 				// GDI bitmap.
-				if (_bitmapDlbBuf != null)
+				if (_bitmapDblBuf != null)
 				{
-					_bitmapDlbBuf.Dispose();
+					_bitmapDblBuf.Dispose();
 				}
-				_bitmapDlbBuf = new Bitmap( ClientSize.Width, ClientSize.Height);
+				_bitmapDblBuf = new Bitmap( ClientSize.Width, ClientSize.Height);
 				_dirty = true;
 			}
 
-			// at this point we are sure that a valid _bitmapDlbBuf exist
+			// at this point we are sure that a valid _bitmapDblBuf exist
 			if (_dirty)
 			{
-				Graphics g = Graphics.FromImage(_bitmapDlbBuf);
+				Graphics g = Graphics.FromImage(_bitmapDblBuf);
 				try
 				{
 					// Cleared before drawing, so a failed redraw is not retried on every paint.
 					_dirty=false;
 
-					// at this point we are sure that a valid '_bitmapDlbBuf' exist
+					// at this point we are sure that a valid '_bitmapDblBuf' exist
 					ReCreateImage(g);
 				}
 				finally
@@ -124,7 +124,7 @@ namespace DRAVEVIO.Robotics.BootServer
 				}
 			}
 			// The cached buffer is drawn over the background erased by Panel.
-			e.Graphics.DrawImage(_bitmapDlbBuf, 0, 0);
+			e.Graphics.DrawImage(_bitmapDblBuf, 0, 0);
 			
 			// Call the base class
 			base.OnPaint(e);
@@ -134,9 +134,7 @@ namespace DRAVEVIO.Robotics.BootServer
 		{
 			try
 			{
-				SizeF sizeF;
-				sizeF = new System.Drawing.SizeF();
-				sizeF = g.MeasureString(_text, _font);
+				SizeF sizeF = g.MeasureString(_text, _font);
 
 				using (System.Drawing.SolidBrush mySolidBrush = new SolidBrush(Color.WhiteSmoke))
 				{
@@ -160,13 +158,13 @@ namespace DRAVEVIO.Robotics.BootServer
 					using (SolidBrush mySolidBrush = new SolidBrush(BackColor)) 
 					{
 						// Parent is not null here because OnPaint returns early without a parent.
-						using (SolidBrush mySolidBrush2 = new SolidBrush(Parent.ForeColor))
+						using (SolidBrush textBrush = new SolidBrush(Parent.ForeColor))
 						{
 							// Blanks the frame line behind the title. The rectangle starts at x=10
 							// and is 12 px wider than the text, which is drawn from x=16, leaving
 							// 6 px on each side.
 							g.FillRectangle(mySolidBrush, 10, 0, (int)(sizeF.Width + 12f), (int)sizeF.Height);
-							g.DrawString(_text, _font, mySolidBrush2, 16f, 2f);
+							g.DrawString(_text, _font, textBrush, 16f, 2f);
 						}
 					}
 				}
@@ -205,7 +203,7 @@ namespace DRAVEVIO.Robotics.BootServer
 				if (disposing)
 				{
 					Common.Dispose(_font);
-					Common.Dispose(_bitmapDlbBuf);
+					Common.Dispose(_bitmapDblBuf);
 				}
 			}
 			catch (Exception ex)

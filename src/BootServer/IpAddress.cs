@@ -39,7 +39,7 @@ namespace DRAVEVIO.Robotics.BootServer
 
 
         //Bitmap
-        private Bitmap _bitmapDlbBuf;
+        private Bitmap _bitmapDblBuf;
 
         private TextBox ipfield3;
 
@@ -140,7 +140,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			    if (disposing)
 			    {
                     Common.Dispose(this.components);
-				    Common.Dispose(_bitmapDlbBuf);
+				    Common.Dispose(_bitmapDblBuf);
 				    Common.Dispose(ipfield3);
 				    Common.Dispose(lbldot3);
 				    Common.Dispose(ipfield2);
@@ -331,20 +331,20 @@ namespace DRAVEVIO.Robotics.BootServer
         {
             // _update forces a new buffer after the enabled state changes, so the background
             // colour is redrawn even when the size has not changed.
-            if (this._bitmapDlbBuf == null || this._bitmapDlbBuf.Size != this.ClientSize || _update)
+            if (this._bitmapDblBuf == null || this._bitmapDblBuf.Size != this.ClientSize || _update)
             {
-                if (this._bitmapDlbBuf != null)
+                if (this._bitmapDblBuf != null)
                 {
-                    this._bitmapDlbBuf.Dispose();
+                    this._bitmapDblBuf.Dispose();
                 }
 
-                this._bitmapDlbBuf = new Bitmap(this.ClientSize.Width, this.ClientSize.Height);
+                this._bitmapDblBuf = new Bitmap(this.ClientSize.Width, this.ClientSize.Height);
                 this._dirty = true;
             }
 
             if (_dirty)
             {
-                using (Graphics newGraphic = Graphics.FromImage(this._bitmapDlbBuf))
+                using (Graphics newGraphic = Graphics.FromImage(this._bitmapDblBuf))
                 {
                     _dirty = false;
                     ReCreateImage(newGraphic);
@@ -355,7 +355,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 }
             }
 
-            e.Graphics.DrawImage(this._bitmapDlbBuf, 0, 0);
+            e.Graphics.DrawImage(this._bitmapDblBuf, 0, 0);
 
             base.OnPaint(e);
         }

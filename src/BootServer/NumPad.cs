@@ -150,9 +150,9 @@ namespace DRAVEVIO.Robotics.BootServer
         /// <param name="g">Graphics object to use.</param>
         private void SetBackgroundColor(Graphics g)
         {
-            using (SolidBrush m_SolidBrush = new SolidBrush(BackColor))
+            using (SolidBrush brush = new SolidBrush(BackColor))
             {
-                g.FillRectangle(m_SolidBrush, ClientRectangle);
+                g.FillRectangle(brush, ClientRectangle);
             }
         }
         #endregion
@@ -588,8 +588,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 // Any remaining selection is removed as the selected range alone.
                 if (Target.SelectedText != String.Empty)
                 {
-                    string txt = Target.Text.Remove(Target.SelectionStart, Target.SelectionLength);
-                    Target.Text = txt;
+                    Target.Text = Target.Text.Remove(Target.SelectionStart, Target.SelectionLength);
                 }
             }
             catch (Exception ex)
@@ -637,7 +636,7 @@ namespace DRAVEVIO.Robotics.BootServer
             }
         }
 
-        private Bitmap _bitmapDlbBuf;
+        private Bitmap _bitmapDblBuf;
         private Image _pressedImage;
 
         /// <summary> Pressed Image.</summary>
@@ -745,19 +744,19 @@ namespace DRAVEVIO.Robotics.BootServer
         {        
             // The buffer is rebuilt when missing, resized or flagged after a press or release, and
             // only then redrawn; other repaints copy the cached bitmap.
-            if ( _bitmapDlbBuf == null || _bitmapDlbBuf.Size != this.ClientSize || _isUpdateRequired )
+            if ( _bitmapDblBuf == null || _bitmapDblBuf.Size != this.ClientSize || _isUpdateRequired )
             {
-                if ( _bitmapDlbBuf != null )
+                if ( _bitmapDblBuf != null )
                 {
-                    _bitmapDlbBuf.Dispose();
+                    _bitmapDblBuf.Dispose();
                 }
-                _bitmapDlbBuf = new Bitmap( this.ClientSize.Width, this.ClientSize.Height );
+                _bitmapDblBuf = new Bitmap( this.ClientSize.Width, this.ClientSize.Height );
                 _dirty = true;
             }
             
             if ( _dirty )
             {
-                using (Graphics graphicsBmp = Graphics.FromImage(_bitmapDlbBuf))
+                using (Graphics graphicsBmp = Graphics.FromImage(_bitmapDblBuf))
                 {
                     // Flags are cleared around the redraw so a paint during the next press starts
                     // again from a fresh buffer.
@@ -767,7 +766,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 }
             }
             
-            e.Graphics.DrawImage( _bitmapDlbBuf, 0, 0 );
+            e.Graphics.DrawImage( _bitmapDblBuf, 0, 0 );
             base.OnPaint ( e );
         }
     }
