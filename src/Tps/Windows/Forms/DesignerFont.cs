@@ -625,7 +625,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 					// Scales the requested size by 96 over the screen's horizontal DPI, so a 12-point
 					// font on a 120 DPI screen becomes 12 * 96 / 120 = 9.6 points. On Windows CE the
 					// size is passed through unchanged.
-					emSize = (emSize * (int)96) / graphics.DpiX;
+					emSize = (emSize * 96) / graphics.DpiX;
 				}
 			}
 
@@ -751,7 +751,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
 				// Flag for Font Family Name on the list
 
-				int flagFFIndex = -1;
+				int familyIndex = -1;
 
 				// Search the Name List, for the requested font family name
 
@@ -759,15 +759,15 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				{
 					if(_fontFamilies[i].ToString() == fontFamilyName)
 					{
-						flagFFIndex = i;
+						familyIndex = i;
 					}
 				}
 
 				// If Font Family Name is in the list, get it directly from the List, else, generate a new Font Family
 
-				if(flagFFIndex != -1)
+				if(familyIndex != -1)
 				{
-					_fontFamilySel = (string) _fontFamilies[flagFFIndex];
+					_fontFamilySel = (string) _fontFamilies[familyIndex];
 				}
 				else
 				{
