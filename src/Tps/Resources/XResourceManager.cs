@@ -56,8 +56,8 @@ namespace DRAVEVIO.Robotics.Tps.Resources
             Image image = null;
             if (string.IsNullOrEmpty(name) == false)
             {
-                string name1 = RemoveExtension(name);
-                image = Resources.ResourceManager.GetObject(name1) as Image;
+                string baseName = RemoveExtension(name);
+                image = Resources.ResourceManager.GetObject(baseName) as Image;
                 if (image == null)
                     image = base.GetObject(name) as Image;
             }
@@ -70,11 +70,11 @@ namespace DRAVEVIO.Robotics.Tps.Resources
         /// </summary>
         private string RemoveExtension(string name)
         {
-            string xname = name; 
+            string baseName = name;
             int i = name.LastIndexOf('.');
             if(i > 0)
-                xname = name.Substring(0, i);            
-            return xname;
+                baseName = name.Substring(0, i);            
+            return baseName;
         }
     }
 }

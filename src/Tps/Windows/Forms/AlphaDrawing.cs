@@ -50,8 +50,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms {
             // reads from.
             using ( Graphics gxTmp = Graphics.FromImage(image) )
             {
-                IntPtr hdsScreen = gx.GetHdc();
-                IntPtr hgdBitmap = gxTmp.GetHdc();
+                IntPtr hdcScreen = gx.GetHdc();
+                IntPtr hdcBitmap = gxTmp.GetHdc();
 
                 BlendFunction blend = new BlendFunction();
                 blend.BlendOp = (byte)BlendOperation.AC_SRC_OVER;
@@ -63,12 +63,12 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms {
 
                 // Source and destination sizes are equal, so the bitmap is drawn unscaled with its
                 // top-left corner at (x, y).
-                AlphaBlend(hdsScreen, x, y, image.Width, image.Height, hgdBitmap, 0, 0, image.Width, image.Height, blend);
+                AlphaBlend(hdcScreen, x, y, image.Width, image.Height, hdcBitmap, 0, 0, image.Width, image.Height, blend);
 
                 // Both device contexts must be released before the Graphics objects are used or
                 // disposed again.
-                gx.ReleaseHdc(hdsScreen);
-                gxTmp.ReleaseHdc(hgdBitmap);
+                gx.ReleaseHdc(hdcScreen);
+                gxTmp.ReleaseHdc(hdcBitmap);
             }
         }
     }

@@ -158,7 +158,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				uint baseFrmActiveWindow = AdaptGetActiveWindow();
 				// -1 is HWND_TOPMOST, and the flags 0x0002 | 0x0001 are SWP_NOMOVE | SWP_NOSIZE,
 				// so the four zero position and size arguments are ignored.
-				int showPos = (int)-1; // HWND_TOPMOST
+				int showPos = -1; // HWND_TOPMOST
 				AdaptSetWindowPos( baseFrmActiveWindow,
 					(uint)showPos,
 					0,

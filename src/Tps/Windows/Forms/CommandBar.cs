@@ -746,10 +746,10 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 								if (item.Pressed) 
 								{
 									_solidBrush.Color = _cmdBarBorderColor;
-									g.FillRectangle(_solidBrush, (int)itemX, (int)itemY, (int)itemWidth, (int)itemHeight);
+									g.FillRectangle(_solidBrush, itemX, itemY, itemWidth, itemHeight);
 
 									_solidBrush.Color = _cmdBarPressedColor;
-									g.FillRectangle(_solidBrush, (int)itemX + _borderSize, (int)itemY + _borderSize, (int)itemWidth - _borderSize * 2, (int)itemHeight - _borderSize * 2);
+									g.FillRectangle(_solidBrush, itemX + _borderSize, itemY + _borderSize, itemWidth - _borderSize * 2, itemHeight - _borderSize * 2);
 								}
 								break;
 
@@ -757,12 +757,12 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 								if (item.Pressed) 
 								{
 									_solidBrush.Color = _cmdBarBorderColor;
-									g.FillRectangle(_solidBrush, (int)itemX, (int)itemY, (int)itemWidth, (int)itemHeight);
+									g.FillRectangle(_solidBrush, itemX, itemY, itemWidth, itemHeight);
 
 									_solidBrush.Color = _cmdBarPressedColor;
 									// A pressed menu button has no top border, which joins it
 									// visually to the drop-down.
-									g.FillRectangle(_solidBrush, (int)itemX + _borderSize, (int)itemY, (int)itemWidth - _borderSize * 2, (int)itemHeight - _borderSize);                   
+									g.FillRectangle(_solidBrush, itemX + _borderSize, itemY, itemWidth - _borderSize * 2, itemHeight - _borderSize);                   
 									DrawMenuIndicator(g, new Point(itemX + itemWidth - _arrowsize, arrowY), false, item.Enabled);
 								} 
 								else 
@@ -775,10 +775,10 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 								if (item.Pressed) 
 								{
 									_solidBrush.Color = _cmdBarBorderColor;
-									g.FillRectangle(_solidBrush, (int)itemX, (int)itemY, (int)itemWidth, (int)itemHeight);
+									g.FillRectangle(_solidBrush, itemX, itemY, itemWidth, itemHeight);
 
 									_solidBrush.Color = _cmdBarPressedColor;
-									g.FillRectangle(_solidBrush, (int)itemX + _borderSize, (int)itemY + _borderSize, (int)itemWidth - _borderSize * 2, (int)itemHeight - _borderSize * 2);
+									g.FillRectangle(_solidBrush, itemX + _borderSize, itemY + _borderSize, itemWidth - _borderSize * 2, itemHeight - _borderSize * 2);
 									DrawMenuIndicator(g, new Point(itemX + itemWidth - _arrowsize, arrowY), false, item.Enabled);
 								} 
 								else 
@@ -913,7 +913,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 					pC.Y = startPoint.Y;
 				}
 
-				Point [] array = new []{pA, pB, pC};
+				Point [] points = new []{pA, pB, pC};
 
 				if (this.Enabled && itemEnabled) 
 				{
@@ -924,7 +924,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 					_solidBrush.Color = _cmdBarDisabledColor;
 				}
 
-				g.FillPolygon(_solidBrush, array);
+				g.FillPolygon(_solidBrush, points);
 			}
 			catch (Exception ex)
 			{

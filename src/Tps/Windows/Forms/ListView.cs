@@ -926,7 +926,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				_borderSize = 1;
 				_columnSpace = 5;
 				_rowHeight = 32;
-				// -1 means CalcRowHeigh_Scrolls derives the row height.
+				// -1 means CalcRowHeightAndScrolls derives the row height.
 				_itemHeight = -1;
 				_colHeaderHeight = 25;
 				_selectedIndex = -1;
@@ -1366,7 +1366,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                         // it is the selected item while its context menu is open and not closing.
                         // With ShowSelection off, the highlight lasts only for the press and the
                         // menu.
-                        bool selctionPuppet = lvItem.Selected && (_showSelection || _mouseUpEnabled || _contextMenuOpen && !_menuFormClosing && lvItem.Index == _selectedIndex);
+                        bool drawSelected = lvItem.Selected && (_showSelection || _mouseUpEnabled || _contextMenuOpen && !_menuFormClosing && lvItem.Index == _selectedIndex);
 
 						if ((View == View.SmallIcon) && (_columnHeaders.Count > 0))
 						{
@@ -1383,7 +1383,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 							lvItem._bounds = new Rectangle(x, y, _columnHeaders[index].Width, _rowHeight);
 
 							// Highlight the selected items.
-							if (selctionPuppet)
+							if (drawSelected)
 							{
 								_solidBrush.Color = SelectionColor;
 								g.FillRectangle(_solidBrush,
@@ -1394,7 +1394,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 						{
 							// With checkboxes the row is not filled. The checkbox image shows the
 							// state, and selected text still gets the shifted black style below.
-							if (selctionPuppet && !CheckBoxes)
+							if (drawSelected && !CheckBoxes)
 							{
 								_solidBrush.Color = SelectionColor;
 								g.FillRectangle(_solidBrush, 0, y, this.ClientRectangle.Width, _rowHeight);
@@ -1603,14 +1603,14 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                                         }
                                     }
                                     // Truncate the text
-                                    string text2 = FitTextIntoColumn(text, textWidth, g, out sz);
+                                    string fittedText = FitTextIntoColumn(text, textWidth, g, out sz);
 									// Once any cell is truncated, _isTruncated gates the tooltip
 									// timer in OnMouseDown and OnMouseUp, and DrawToolTip.
-									if (text2 != text)
+									if (fittedText != text)
 									{
 										_isTruncated = true;
 									}
-									text = text2;
+									text = fittedText;
 								}
 								else
 								{
@@ -1665,7 +1665,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 								}
 
 								// Draw the text
-								if (selctionPuppet) // Draw selection
+								if (drawSelected) // Draw selection
 								{
 									// Selected text is drawn black, one pixel right and down of
 									// the normal position.
@@ -2505,7 +2505,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			try
 			{
 				// Calc data
-				CalcRowHeigh_Scrolls();
+				CalcRowHeightAndScrolls();
 				CalcItemsPerPage();
 				
 				// Draw list background
@@ -2559,7 +2559,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 		/// list, never below 32 px. The zoom step is applied last: each zoom-in step adds 2 px, so
 		/// step -3 adds 6.
 		/// </summary>
-		private void CalcRowHeigh_Scrolls()
+		private void CalcRowHeightAndScrolls()
 		{
 			try
 			{
@@ -2645,7 +2645,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			}
 			catch (Exception e)
 			{
-				ExceptionHandler.GenerateException(this, "CalcRowHeigh_Scrolls", e);
+				ExceptionHandler.GenerateException(this, "CalcRowHeightAndScrolls", e);
 			}
 		}
 
@@ -3549,9 +3549,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 										// In single selection mode, unchecked all items
 										if (!_multiSelect)
 										{
-											foreach (ListViewItem engineItem in this.Items)
+											foreach (ListViewItem listItem in this.Items)
 											{
-												engineItem.Checked = false;
+												listItem.Checked = false;
 											}
 										}
 										lvItem.Checked = true;

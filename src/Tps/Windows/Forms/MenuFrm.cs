@@ -434,8 +434,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 							rect.Y=itemRect.Y;
 							rect.Width = itemRect.Width-(int)_imageSize.Width;
 							rect.Height = itemRect.Height;
-							SizeF size = new SizeF();
-							size = g.MeasureString(mi.Text, this.Font);
+							SizeF size = g.MeasureString(mi.Text, this.Font);
 							g.DrawString(mi.Text, this.Font, _solidBrush, rect.X+(rect.Width-size.Width)/2, rect.Y+(rect.Height-size.Height)/2);
 						}
 						top += _menuHeight;

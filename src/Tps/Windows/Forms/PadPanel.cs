@@ -14,7 +14,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>
         /// PADButtonCollection containing the buttons.
         /// </summary>
-        internal PadButtonColletion Buttons;
+        internal PadButtonCollection Buttons;
         /// <summary>
         /// Backcolor of pressed button.
         /// </summary>
@@ -38,7 +38,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>
         /// Backimage
         /// </summary>
-        private Bitmap _bitmapDlbBuf;
+        private Bitmap _bitmapDblBuf;
         /// <summary>
         /// ImageAttributes
         /// </summary>
@@ -75,7 +75,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             // so image backgrounds keyed to magenta never cover the button fill.
             _imageAttributes.SetColorKey(Color.Magenta, Color.Magenta);
             _btSel = null;
-            Buttons = new PadButtonColletion();
+            Buttons = new PadButtonCollection();
         }
         #endregion
 
@@ -200,9 +200,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             {
                 if (disposing)
                 {
-                    if (_bitmapDlbBuf != null)
+                    if (_bitmapDblBuf != null)
                     {
-                        _bitmapDlbBuf.Dispose();
+                        _bitmapDblBuf.Dispose();
                     }
 
                     _imageAttributes.Dispose();
@@ -240,21 +240,21 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             {
                 // The buffer is rebuilt whenever the control has been resized, so the cached image
                 // always matches ClientSize.
-                if (_bitmapDlbBuf == null || _bitmapDlbBuf.Size != ClientSize)
+                if (_bitmapDblBuf == null || _bitmapDblBuf.Size != ClientSize)
                 {
-                    if (_bitmapDlbBuf != null)
+                    if (_bitmapDblBuf != null)
                     {
-                        _bitmapDlbBuf.Dispose();
+                        _bitmapDblBuf.Dispose();
                     }
 
-                    _bitmapDlbBuf = new Bitmap(ClientSize.Width, ClientSize.Height);
+                    _bitmapDblBuf = new Bitmap(ClientSize.Width, ClientSize.Height);
 
                     Dirty = true;
                 }
 
                 if (Dirty)
                 {
-                    using (Graphics newGraphic = Graphics.FromImage(_bitmapDlbBuf))
+                    using (Graphics newGraphic = Graphics.FromImage(_bitmapDblBuf))
                     {
                         // Dirty is cleared before drawing, so a redraw requested while drawing is
                         // not lost.
@@ -263,7 +263,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                     }
                 }
 
-                e.Graphics.DrawImage(_bitmapDlbBuf, 0, 0);
+                e.Graphics.DrawImage(_bitmapDblBuf, 0, 0);
             }
             else
             {
@@ -300,16 +300,15 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <param name="e">MouseEventArgs.</param>
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            PadButton btTemp = GetButton(e, true);
-            PadButton btRow = btTemp;
+            PadButton button = GetButton(e, true);
 
             // A click is raised only when release happens over the same button that was pressed,
             // so dragging off a key cancels it. The sender is the PadButton, not the panel.
-            if (btTemp != null && btRow == _btSel)
+            if (button != null && button == _btSel)
             {
                 if (ButtonClicked != null)
                 {
-                    ButtonClicked(btRow, EventArgs.Empty);
+                    ButtonClicked(button, EventArgs.Empty);
                 }
             }
             // The gesture is over, so a later press on no key cannot click this one.
@@ -325,15 +324,15 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
     }
 
     /// <summary>
-    ///	PadButtonColletion Collection represents a collection of PadButton controls.
+    ///	PadButtonCollection Collection represents a collection of PadButton controls.
     /// </summary>
-    internal class PadButtonColletion : System.Collections.ArrayList
+    internal class PadButtonCollection : System.Collections.ArrayList
     {
         #region Constructor
         /// <summary>
         /// Default constructor.
         /// </summary>
-        public PadButtonColletion()
+        public PadButtonCollection()
         {
         }
         #endregion

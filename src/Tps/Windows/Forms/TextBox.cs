@@ -127,8 +127,7 @@ namespace  DRAVEVIO.Robotics.Tps.Windows.Forms
                         {
                             // Only vertical scrolling is drawn, so in design mode Horizontal and
                             // Both are rejected. At run time any value is stored.
-                            System.ArgumentException ae = new ArgumentException("Selected Scroll type is not valid. Select the Vertical or None scroll type.");
-                            throw ae;
+                            throw new ArgumentException("Selected Scroll type is not valid. Select the Vertical or None scroll type.");
                         }
                         else
                         {
@@ -622,8 +621,7 @@ namespace  DRAVEVIO.Robotics.Tps.Windows.Forms
                     return;
 
 
-                SizeF strSize;
-                strSize = _gxOffScreen.MeasureString(this.Text, this.Font);
+                SizeF strSize = _gxOffScreen.MeasureString(this.Text, this.Font);
                 _rowHeight = (int)strSize.Height;
 
                 _sizeOfOneChar = _gxOffScreen.MeasureString("A", this.Font);

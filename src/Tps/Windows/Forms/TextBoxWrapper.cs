@@ -281,11 +281,11 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				else
 					stop = string.Empty;
 
-				StringBuilder development = new StringBuilder();
-				development.Append( begin );
-				development.Append( c );
-				development.Append( stop );
-				textBox.Text =development.ToString();
+				StringBuilder newText = new StringBuilder();
+				newText.Append( begin );
+				newText.Append( c );
+				newText.Append( stop );
+				textBox.Text =newText.ToString();
 				// The caret is start + 1 even when c is empty, so Delete corrects it afterwards.
 				textBox.SelectionStart = start + 1;
 			}
@@ -305,11 +305,11 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 				else
 					stop = string.Empty;
 
-				StringBuilder development = new StringBuilder();
-				development.Append( begin );
-				development.Append( c );
-				development.Append( stop );
-				textBox.Text =development.ToString();
+				StringBuilder newText = new StringBuilder();
+				newText.Append( begin );
+				newText.Append( c );
+				newText.Append( stop );
+				textBox.Text =newText.ToString();
 				textBox.SelectionStart = start + 1;
 				textBox.SelectionLength = 0;
 			}

@@ -118,9 +118,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// </summary>
         public static unsafe Bitmap InvertImageUnSafe(Image originalImage)
         {
-            Bitmap bmNew = null;
-
-            bmNew = new Bitmap(originalImage);
+            Bitmap bmNew = new Bitmap(originalImage);
 
             int w = originalImage.Width;
             int h = originalImage.Height;
@@ -131,7 +129,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             System.Drawing.Imaging.BitmapData bitmapData = bmNew.LockBits(bmpRect, System.Drawing.Imaging.ImageLockMode.ReadWrite,
                                                                       System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
-            byte* p = (byte*)(void*)(IntPtr)bitmapData.Scan0;
+            byte* p = (byte*)(void*)bitmapData.Scan0;
             // Walks every byte of every row, padding included: Stride can be wider than 3*w, and
             // Abs covers a bottom-up bitmap whose Stride is negative. E.g. w=10 gives a 30-byte
             // row padded to a 32-byte stride, so h=2 visits 64 bytes.
@@ -163,14 +161,12 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                 {
                     // Each handler is called on its own, so one that throws is reported and the
                     // rest still run.
-                    Delegate[] tgs = FontChanged.GetInvocationList();
-                    for (int i = 0; i < tgs.Length; ++i)
+                    Delegate[] handlers = FontChanged.GetInvocationList();
+                    for (int i = 0; i < handlers.Length; ++i)
                     {
                         try
                         {
-                            Delegate tg = tgs[i];
-
-                            ((EventHandler)tg)(this, e);
+                            ((EventHandler)handlers[i])(this, e);
                         }
                         catch (System.Exception oe)
                         {
@@ -252,10 +248,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                 // Finalizer path: disposing=false, so child controls are not touched.
                 Dispose(false);
             }
-            catch (System.Exception tmpEx)
+            catch (System.Exception ex)
             {
-                tmpEx.ToString();
-                ExceptionHandler.TraceHandledSystemExceptions(this, "~TpsControl", tmpEx);
+                ExceptionHandler.TraceHandledSystemExceptions(this, "~TpsControl", ex);
             }
         }
 
@@ -441,7 +436,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                 do
                 {
                     isFound = false;
-                    if ((lastCtrl) != (null))
+                    if (lastCtrl != null)
                     {
                         if (IsView(lastCtrl))
                         {
@@ -472,24 +467,24 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             // The interface types are loaded by name on first use, so those assemblies are not
             // needed to build; if one cannot be loaded that check is skipped and the control is
             // not a view.
-            if (_tTacAct == null)
+            if (_tacActivationType == null)
             {
-                _tTacAct = Type.GetType("DRAVEVIO.Robotics.Taf.Base.ITacActivation, DRAVEVIO.Robotics.Taf.Base");
+                _tacActivationType = Type.GetType("DRAVEVIO.Robotics.Taf.Base.ITacActivation, DRAVEVIO.Robotics.Taf.Base");
             }
 
-            if (_tTpwView == null)
+            if (_tpsViewActivationType == null)
             {
-                _tTpwView = Type.GetType("DRAVEVIO.Robotics.Tps.Taf.ITpsViewActivation, DRAVEVIO.Robotics.Tps.Taf");
+                _tpsViewActivationType = Type.GetType("DRAVEVIO.Robotics.Tps.Taf.ITpsViewActivation, DRAVEVIO.Robotics.Tps.Taf");
             }
 
-            if (_tTacAct != null)
+            if (_tacActivationType != null)
             {
-                isView = _tTacAct.IsAssignableFrom(type);
+                isView = _tacActivationType.IsAssignableFrom(type);
             }
 
-            if ((isView == false) && (_tTpwView != null))
+            if ((isView == false) && (_tpsViewActivationType != null))
             {
-                isView = _tTpwView.IsAssignableFrom(type);
+                isView = _tpsViewActivationType.IsAssignableFrom(type);
             }
 
             return isView;
@@ -781,10 +776,10 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
             if (ActivationList.Count > 0)
             {
-                foreach (WeakReference strongRef in ActivationList)
+                foreach (WeakReference reference in ActivationList)
                 {
                     // The same control is never added twice.
-                    if ((strongRef.Target != null) && ((TpsControl)strongRef.Target) == item)
+                    if ((reference.Target != null) && ((TpsControl)reference.Target) == item)
                     {
                         doAdd = false;
                         break;
@@ -875,8 +870,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             }
         }
 
-        private static Type _tTacAct = null;
-        private static Type _tTpwView = null;
+        private static Type _tacActivationType = null;
+        private static Type _tpsViewActivationType = null;
 
     }
 
