@@ -710,10 +710,8 @@ namespace DRAVEVIO.Robotics.BootServer
         //
         public override string ToString()
         {
-            string str;
-            str = string.Format("Type: {3} Id: {4} User: {0} Cookie: {1} Time: {2} Priority: {5}",
+            return string.Format("Type: {3} Id: {4} User: {0} Cookie: {1} Time: {2} Priority: {5}",
                                 Userdef, Cookie, Polltime, Type, Id, Priority);
-            return str;
         }
     }
     #endregion
@@ -841,10 +839,8 @@ namespace DRAVEVIO.Robotics.BootServer
 
         public override string ToString()
         {
-            string str;
-            str = string.Format("User: {3} Url: {0} Prop: '{1}' Arg: '{2}' Time: {4}",
+            return string.Format("User: {3} Url: {0} Prop: '{1}' Arg: '{2}' Time: {4}",
                                  Url, Property, Argument, Userdef, Polltime);
-            return str;
         }
     }
     #endregion
@@ -1261,11 +1257,9 @@ namespace DRAVEVIO.Robotics.BootServer
                     {
                         try
                         {
-                            Job job = null;
-
                             // The queue is polled before waiting, so jobs queued while the worker
                             // was busy run without needing a new signal.
-                            job = _queue.Dequeue(_prioQueues);
+                            Job job = _queue.Dequeue(_prioQueues);
 
                             if (job == null)
                             {
