@@ -35,7 +35,7 @@ namespace DRAVEVIO.Robotics.BootServer
         internal bool ErrorState = false;
         internal bool CancelState = false;
         private Label lblTurnOffMsg;
-        private Thread td = null;
+        private Thread _copyThread = null;
 
         private MessageFrm _cancelMsg;
         private DetailsMessageFrm _errorMsg;
@@ -156,7 +156,7 @@ namespace DRAVEVIO.Robotics.BootServer
 
                     // The worker thread is a background thread and is never joined. If the form
                     // closes first, the thread keeps running until it reaches its own end.
-                    Common.Dispose(td);
+                    Common.Dispose(_copyThread);
                 }
 
                 StartedFileOperation = false;
@@ -508,9 +508,9 @@ namespace DRAVEVIO.Robotics.BootServer
         {
             try
             {
-                td = new Thread(ParseAndCopy);
-                td.IsBackground = true;
-                td.Start();
+                _copyThread = new Thread(ParseAndCopy);
+                _copyThread.IsBackground = true;
+                _copyThread.Start();
 
                 ActivateTimer();
             }
@@ -1307,10 +1307,10 @@ namespace DRAVEVIO.Robotics.BootServer
                 {
                     if (Common.FileExists(fs, Common.RootFolder + "/installationpackage_manifest.xml"))
                     {
-                        Common.CreateDirectory("/temp/boottemp");
+                        Common.CreateDirectory(Common.LocalPath);
 
-                        String src = String.Format("{0}/{1}", Common.RootFolder, "installationpackage_manifest.xml");
-                        String dst = String.Format("{0}/{1}", "/temp/boottemp", "installationpackage_manifest.xml");
+                        String src = String.Format("{0}/{1}", Common.RootFolder, Common.InstallPackageXml);
+                        String dst = String.Format("{0}/{1}", Common.LocalPath, Common.InstallPackageXml);
 
                         if (Common.IsLocal(src))
                         {
@@ -1532,10 +1532,10 @@ namespace DRAVEVIO.Robotics.BootServer
                 // keep entries from an earlier parse.
                 ResetSystemData();
 
-                Common.CreateDirectory("/temp/boottemp");
+                Common.CreateDirectory(Common.LocalPath);
 
-                String src = String.Format("{0}/{1}/{2}", Common.RootFolder, Common.SystemPath, "system_manifest.xml");
-                String dst = String.Format("{0}/{1}", "/temp/boottemp", "system_manifest.xml");
+                String src = String.Format("{0}/{1}/{2}", Common.RootFolder, Common.SystemPath, Common.SystemXml);
+                String dst = String.Format("{0}/{1}", Common.LocalPath, Common.SystemXml);
 
                 if (Common.IsLocal(src))
                 {

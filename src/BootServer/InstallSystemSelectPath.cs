@@ -68,7 +68,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			InitializeComponent();
 
             // The temp folder must exist before any manifest is copied into it.
-            Common.CreateDirectory("/temp/boottemp");
+            Common.CreateDirectory(Common.LocalPath);
 
             InfoText = string.Empty;
 		}
@@ -373,7 +373,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 using (FileSystem fs = new FileSystem())
                 {
                     // search installation manifest if root folder has not yet been determined
-                    string fPath = string.Format("{0}/{1}", tbPath.Text, "installationpackage_manifest.xml");
+                    string fPath = string.Format("{0}/{1}", tbPath.Text, Common.InstallPackageXml);
                     // Only the first folder containing the installation manifest becomes the root
                     // folder. Deeper folders with their own manifest are ignored because the flag
                     // is never cleared while the dialog lives.
@@ -381,7 +381,7 @@ namespace DRAVEVIO.Robotics.BootServer
                         Common.FileExists(fs, fPath))
                     {
                         Common.RootFolder = tbPath.Text;
-                        Common.CreateDirectory("/temp/boottemp");
+                        Common.CreateDirectory(Common.LocalPath);
                         _installManifestFound = true;
                     }
 
@@ -488,15 +488,15 @@ namespace DRAVEVIO.Robotics.BootServer
                             //
                             //  Boot Application does not need to be upgraded
                             //
-                            string fPath_cm = string.Format("{0}/{1}", tbPath.Text, "controllers_manifest.xml");
-                            string fPath_sm = string.Format("{0}/{1}", tbPath.Text, "system_manifest.xml");
+                            string controllerManifestPath = string.Format("{0}/{1}", tbPath.Text, Common.ControllerXml);
+                            string systemManifestPath = string.Format("{0}/{1}", tbPath.Text, Common.SystemXml);
 
                             // Once a controller has matched, later selections only look for a
                             // system manifest, so the controller manifest is read at most once per
                             // successful match.
                             if (Common.ControllerFound == false)
                             {
-                                if (Common.FileExists(fs, fPath_cm))
+                                if (Common.FileExists(fs, controllerManifestPath))
                                 {
                                     found = FindController();
                                     if (found)
@@ -507,17 +507,17 @@ namespace DRAVEVIO.Robotics.BootServer
                                 }
                                 else    // controllers manifest is not found
                                 {
-                                    if (Common.FileExists(fs, fPath_sm))
+                                    if (Common.FileExists(fs, systemManifestPath))
                                     {
-                                        found = ReadSystemManifest(fs, fPath_sm);
+                                        found = ReadSystemManifest(fs, systemManifestPath);
                                     }
                                 }
                             }
                             else
                             {
-                                if (Common.FileExists(fs, fPath_sm))
+                                if (Common.FileExists(fs, systemManifestPath))
                                 {
-                                    found = ReadSystemManifest(fs, fPath_sm);
+                                    found = ReadSystemManifest(fs, systemManifestPath);
                                 }
                             }
                         }
@@ -593,9 +593,9 @@ namespace DRAVEVIO.Robotics.BootServer
         /// </summary>
         private bool ReadSystemManifest(FileSystem fs, string sPath)
         {
-            bool _found = false;
+            bool found = false;
 
-            string svPath = string.Format("{0}/{1}", "/temp/boottemp", "system_manifest.xml");
+            string svPath = string.Format("{0}/{1}", Common.LocalPath, Common.SystemXml);
 
             // Local paths are copied with File.Copy; other paths go through the FileSystem
             // transfer. Both overwrite the same temp file, so each call reads only the latest
@@ -624,7 +624,7 @@ namespace DRAVEVIO.Robotics.BootServer
                                 // "/sys1". Replace removes every occurrence, not just a leading
                                 // one.
                                 Common.SystemPath = tbPath.Text.Replace(Common.RootFolder, "");
-                                _found = true;
+                                found = true;
                                 break;
                             }
                         }
@@ -632,7 +632,7 @@ namespace DRAVEVIO.Robotics.BootServer
                 }
             }
 
-            return _found;
+            return found;
         }
  
 
@@ -645,11 +645,7 @@ namespace DRAVEVIO.Robotics.BootServer
         /// <returns>True if Root path.</returns>
         private bool IsRoot(string path)
         {
-            bool rootpath = false;
-
-            rootpath = (Common.RootFolder == path);
-
-            return rootpath;
+            return (Common.RootFolder == path);
         }
 
         private void ShowFiles(FileSystem fs)
@@ -813,8 +809,8 @@ namespace DRAVEVIO.Robotics.BootServer
             {
                 bool opened = false;
 
-                string sPath = string.Format("{0}/{1}", tbPath.Text, "installationpackage_manifest.xml");
-                string svPath = string.Format("{0}/{1}", "/temp/boottemp", "installationpackage_manifest.xml");
+                string sPath = string.Format("{0}/{1}", tbPath.Text, Common.InstallPackageXml);
+                string svPath = string.Format("{0}/{1}", Common.LocalPath, Common.InstallPackageXml);
 
                 if (Common.IsLocal(tbPath.Text))
                 {
@@ -944,8 +940,8 @@ namespace DRAVEVIO.Robotics.BootServer
 
             try
             {
-                string sPath = string.Format("{0}/{1}", tbPath.Text, "controllers_manifest.xml");
-                string tPath = string.Format("{0}/{1}", "/temp/boottemp", "controllers_manifest.xml");
+                string sPath = string.Format("{0}/{1}", tbPath.Text, Common.ControllerXml);
+                string tPath = string.Format("{0}/{1}", Common.LocalPath, Common.ControllerXml);
 
                 if (Common.IsLocal(tbPath.Text))
                 {
@@ -953,9 +949,9 @@ namespace DRAVEVIO.Robotics.BootServer
                 }
                 else
                 {
-                    using (FileSystem sf = new FileSystem())
+                    using (FileSystem fileSystem = new FileSystem())
                     {
-                        sf.GetFileUsingPath(sPath, tPath);
+                        fileSystem.GetFileUsingPath(sPath, tPath);
                     }
                 }
 
