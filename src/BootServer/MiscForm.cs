@@ -206,12 +206,12 @@ namespace DRAVEVIO.Robotics.BootServer
 				// OpenSubKey returns null for a missing key, and GetValue returns null for a
 				// missing value; either makes this block throw into the handler below. The image
 				// version is written first, so it can change even when the platform lookup fails.
-				Microsoft.Win32.RegistryKey LocalMach = Microsoft.Win32.Registry.LocalMachine;
-                Microsoft.Win32.RegistryKey registryKey = LocalMach.OpenSubKey("SxTPU\\ImageVersion"); 
+				Microsoft.Win32.RegistryKey localMachine = Microsoft.Win32.Registry.LocalMachine;
+                Microsoft.Win32.RegistryKey registryKey = localMachine.OpenSubKey("SxTPU\\ImageVersion"); 
 				lblImageVerText.Text = registryKey.GetValue("Version").ToString();
 				registryKey.Close();
 
-                registryKey = LocalMach.OpenSubKey("Platform"); 
+                registryKey = localMachine.OpenSubKey("Platform"); 
 				lblPlatformText.Text = registryKey.GetValue("Name").ToString(); 
 				lblPlatformversionText.Text = registryKey.GetValue("Version").ToString(); 
 				registryKey.Close();

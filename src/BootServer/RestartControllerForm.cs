@@ -245,7 +245,7 @@ namespace DRAVEVIO.Robotics.BootServer
         }
         else
         {
-          bool flag = false;
+          bool canReset = false;
           string resetHint = string.Format("The Controller will start the system '{0}'.", Common.Controller.SelectedSystem);
 
           try 
@@ -258,19 +258,19 @@ namespace DRAVEVIO.Robotics.BootServer
             string version = reader.ReadElementContentAsString("Major", reader.NamespaceURI);
             if (int.Parse(version) >= 6)
             {
-              flag = true;
+              canReset = true;
             }
           }
           catch (Exception exp)
           {
             // Any failure while reading or parsing the release, such as a missing Major element or
             // a non-numeric value, hides the reset option instead of stopping the hint update.
-            flag = false;
+            canReset = false;
             ExceptionHelp.HandleException(this, "InitializeText 1", exp);
           }
 
-          this.cbResetSystem.Visible = flag;
-          if (flag && this.cbResetSystem.Checked)
+          this.cbResetSystem.Visible = canReset;
+          if (canReset && this.cbResetSystem.Checked)
           {
             resetHint = string.Format("The Controller will Reset and start the system '{0}'.", Common.Controller.SelectedSystem);
           }

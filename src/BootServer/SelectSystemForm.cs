@@ -428,7 +428,6 @@ namespace DRAVEVIO.Robotics.BootServer
     {
       try
       {
-        _parent = null;
         _parent = parent;
 
         // The buttons are disabled first, so only a list entry that matches the selected system

@@ -222,9 +222,7 @@ namespace DRAVEVIO.Robotics.BootServer
 		{
 			try
 			{				
-				_parent = null;
 				_parent = parent;
-				return;
 			}
 			catch(Exception exception)
 			{

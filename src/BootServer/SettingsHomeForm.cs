@@ -63,14 +63,14 @@ namespace DRAVEVIO.Robotics.BootServer
         /// </summary>
         private void RegisterEvents(IpAddress ipControl)
         {
-            TextBox tox;
-            foreach (Object ox in ipControl.Controls)
+            TextBox textBox;
+            foreach (Object control in ipControl.Controls)
             {
-                tox = ox as TextBox;
-                if (tox != null)
+                textBox = control as TextBox;
+                if (textBox != null)
                 {
-                    tox.GotFocus += new EventHandler(SettingsHomeForm_GotFocus);
-                    tox.LostFocus += new EventHandler(SettingsHomeForm_LostFocus);
+                    textBox.GotFocus += new EventHandler(SettingsHomeForm_GotFocus);
+                    textBox.LostFocus += new EventHandler(SettingsHomeForm_LostFocus);
                 }
             }
         }
@@ -432,8 +432,8 @@ namespace DRAVEVIO.Robotics.BootServer
         private void OnOKClick(object sender, EventArgs e)
         {
             bool checkIP = true;
-            string erramsg = String.Empty;
-            string errbmsg = String.Empty;
+            string errorSummary = String.Empty;
+            string errorDescription = String.Empty;
 
             try
             {
@@ -465,8 +465,8 @@ namespace DRAVEVIO.Robotics.BootServer
                             if (!(ValidGatewayAddress(ucGateway.ToString())
                                 || (ucGateway.ToString().Split('.').Length == 0)))
                             {
-                                erramsg = "Entered Default Gateway is not valid.";
-                                errbmsg = "Enter Default Gateway in the form of '192.168.10.1' or leave blank in Default Gateway field.";
+                                errorSummary = "Entered Default Gateway is not valid.";
+                                errorDescription = "Enter Default Gateway in the form of '192.168.10.1' or leave blank in Default Gateway field.";
                                 checkIP = false;
                             }
                             else
@@ -481,25 +481,25 @@ namespace DRAVEVIO.Robotics.BootServer
                                 }
                                 catch (Exception ex)
                                 {
-                                    // An apply failure leaves errbmsg empty, so the error dialog
+                                    // An apply failure leaves errorDescription empty, so the error dialog
                                     // has a summary but no description.
                                     ExceptionHelp.HandleException(this, String.Empty, ex);
                                     checkIP = false;
-                                    erramsg = "The Network Settings could not be applied to the controller.";
+                                    errorSummary = "The Network Settings could not be applied to the controller.";
                                 }
                             }
                         }
                         else
                         {
-                            erramsg = "Entered Subnet mask is not valid.";
-                            errbmsg = "Enter Subnet mask in the form of '255.255.255.0' in Subnet mask field.";
+                            errorSummary = "Entered Subnet mask is not valid.";
+                            errorDescription = "Enter Subnet mask in the form of '255.255.255.0' in Subnet mask field.";
                             checkIP = false;
                         }
                     }
                     else
                     {
-                        erramsg = "Entered IP Address is not valid.";
-                        errbmsg = "Enter an address in the form of '192.168.10.8' in IP Address field.";
+                        errorSummary = "Entered IP Address is not valid.";
+                        errorDescription = "Enter an address in the form of '192.168.10.8' in IP Address field.";
                         checkIP = false;
                     }
                 }
@@ -512,8 +512,8 @@ namespace DRAVEVIO.Robotics.BootServer
                     {
                         msgfrm.CancelEnabled = false;
                         msgfrm.Title = "Error";
-                        msgfrm.Summary = erramsg;
-                        msgfrm.Description = errbmsg;
+                        msgfrm.Summary = errorSummary;
+                        msgfrm.Description = errorDescription;
                         msgfrm.ShowDialog();
                     }
 
@@ -590,12 +590,12 @@ namespace DRAVEVIO.Robotics.BootServer
                 // "00" also passes.
                 string number = @"(255|254|252|248|240|224|192|128|0+)";
 
-                Regex checkMIP = new Regex(@"^(?:" + number + @"(?:\.(?!$)|$)){4}$");
+                Regex subnetMaskRegex = new Regex(@"^(?:" + number + @"(?:\.(?!$)|$)){4}$");
 
                 // An empty string returns false without running the regex.
                 if (ip != "")
                 {
-                    regexResult = checkMIP.IsMatch(ip, 0);
+                    regexResult = subnetMaskRegex.IsMatch(ip, 0);
                     // The mask's ones must be contiguous: inverted, its ones are all at the low
                     // end, so adding one to it shares no bit with it.
                     if (regexResult)
@@ -695,7 +695,6 @@ namespace DRAVEVIO.Robotics.BootServer
             try
             {
                 // This parent is shown again when OK or Cancel finishes.
-                _parent = null;
                 _parent = parent;
 
                 // A method not listed here leaves the radio buttons and fields as they are. On
@@ -715,14 +714,14 @@ namespace DRAVEVIO.Robotics.BootServer
                         numPadControl.Visible = false;
                         // With automatic addressing the fields are filled with the controller's
                         // current values but stay disabled.
-                        UpdateIPSeetings();
+                        UpdateIPSettings();
                         ShowIPControls(false);
                         break;
 
                     case IPMethod.FixIP:
                         rbStaticIP.Checked = true;
                         numPadControl.Visible = true;	// enable numpad
-                        UpdateIPSeetings();
+                        UpdateIPSettings();
                         ShowIPControls(true);
                         break;
                 }
@@ -736,7 +735,7 @@ namespace DRAVEVIO.Robotics.BootServer
         /// <summary>
         /// update the controll to the controller setting.
         /// </summary>
-        private void UpdateIPSeetings()
+        private void UpdateIPSettings()
         {
             string strIP = string.Empty;
             string strNM = string.Empty;
@@ -753,7 +752,7 @@ namespace DRAVEVIO.Robotics.BootServer
             }
             catch (Exception ex)
             {
-                ExceptionHelp.HandleException(this, "UpdateIPSeetings", ex);
+                ExceptionHelp.HandleException(this, "UpdateIPSettings", ex);
             }
         }
     }

@@ -107,8 +107,7 @@ namespace DRAVEVIO.Robotics.BootServer
 		private void ShowUser ()
 		{
 			try {
-				string user = _loginFrm.User;
-				lblUser.Text = user;
+				lblUser.Text = _loginFrm.User;
 			} catch (Exception x) {
 				ExceptionHelp.HandleException (this, "ShowUser", x);
 			}
@@ -280,7 +279,7 @@ namespace DRAVEVIO.Robotics.BootServer
 			// 
 			lblUser.BackColor = System.Drawing.Color.WhiteSmoke;
 			lblUser.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Bold | System.Drawing.FontStyle.Italic);
-			lblUser.ForeColor = System.Drawing.Color.FromArgb(((System.Int32)(((System.Byte)(64)))), ((System.Int32)(((System.Byte)(64)))), ((System.Int32)(((System.Byte)(64)))));
+			lblUser.ForeColor = System.Drawing.Color.FromArgb(64, 64, 64);
 			lblUser.Location = new System.Drawing.Point(471, 79);
 			lblUser.Name = "lblUser";
 			lblUser.Size = new System.Drawing.Size(113, 18);
@@ -493,8 +492,7 @@ namespace DRAVEVIO.Robotics.BootServer
 					// BeginInvoke needs the window handle; the queued call runs once the message
 					// loop runs.
 					CreateHandle ();
-					EventHandler deleg = new EventHandler(OpenLoginForm);
-					this.BeginInvoke(deleg, new object[]{this, EventArgs.Empty});
+					this.BeginInvoke(new EventHandler(OpenLoginForm), new object[]{this, EventArgs.Empty});
 				}
 			} catch (Exception x) {
 				ExceptionHelp.HandleException(this, "Start", x);
@@ -543,9 +541,7 @@ namespace DRAVEVIO.Robotics.BootServer
 		/// </summary>
 		private bool HasInstallationRights ()
 		{
-			bool hasRights = false;
-
-			hasRights = Common.Controller.CheckUASRights("UAS_FULL_ACCESS");
+			bool hasRights = Common.Controller.CheckUASRights("UAS_FULL_ACCESS");
 			if (!hasRights)
 			{
 				hasRights = Common.Controller.CheckUASRights("UAS_SYSTEM_ADMINISTRATION");
@@ -559,9 +555,7 @@ namespace DRAVEVIO.Robotics.BootServer
 		/// </summary>
 		private bool HasSelectSystemRights ()
 		{
-			bool hasRights = false;
-
-			hasRights = Common.Controller.CheckUASRights("UAS_FULL_ACCESS");
+			bool hasRights = Common.Controller.CheckUASRights("UAS_FULL_ACCESS");
 			if (!hasRights)
 			{
 				hasRights = Common.Controller.CheckUASRights("UAS_SYSTEM_ADMINISTRATION");
