@@ -213,12 +213,10 @@ namespace DRAVEVIO.Robotics.BootServer
                     (hRes == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_REJECT)) ||
                     (hRes == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_UAS_REJECT)) ||
                     (hRes == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_MASTER_REJECT)) ||
-                    (hRes == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_MASTER_REJECT)) ||
                     (hRes == unchecked((int)ReturnCodeRobAPI.SYS_CTRL_E_RESOURCE_HELD)))
                 {
                     ExceptionHelp.GenerateException(this, "Send", (ReturnCodeRobAPI)hRes, new ReturnCodeRobAPI[]{ReturnCodeRobAPI.SYS_CTRL_E_REJECT,
                                                                                                                ReturnCodeRobAPI.SYS_CTRL_E_UAS_REJECT,
-                                                                                                               ReturnCodeRobAPI.SYS_CTRL_E_MASTER_REJECT,
                                                                                                                ReturnCodeRobAPI.SYS_CTRL_E_MASTER_REJECT,
                                                                                                                ReturnCodeRobAPI.SYS_CTRL_E_RESOURCE_HELD},
                                                     AdaptCmdServer.GetLastError(_clientId, hRes), string.Format("{0} {1} {2}", Url, Property, Arg));

@@ -22,7 +22,6 @@ namespace DRAVEVIO.Robotics.BootServer
         private static string _env_internal;
         private static string _env_system;
         private static string _env_release;
-        private List<StorageDeviceInfo> _storageDevices;
 
         /// <summary>
         /// Constructor for the FileSystem object. It is prefered to use the
@@ -610,10 +609,8 @@ namespace DRAVEVIO.Robotics.BootServer
             string root = string.Empty;
             using (Controller controller = new Controller())
             {
-                // The device list is kept in a field. The first fixed device gives the root, and
-                // if there is none the root is empty.
-                _storageDevices = controller.GetStorageDevices();
-                foreach (StorageDeviceInfo deviceInfo in _storageDevices)
+                // The first fixed device gives the root, and if there is none the root is empty.
+                foreach (StorageDeviceInfo deviceInfo in controller.GetStorageDevices())
                 {
                     StorageDeviceType type = deviceInfo.Type;
                     if ((type == StorageDeviceType.Fixed))

@@ -555,13 +555,7 @@ namespace DRAVEVIO.Robotics.BootServer
 		/// </summary>
 		private bool HasSelectSystemRights ()
 		{
-			bool hasRights = Common.Controller.CheckUASRights("UAS_FULL_ACCESS");
-			if (!hasRights)
-			{
-				hasRights = Common.Controller.CheckUASRights("UAS_SYSTEM_ADMINISTRATION");
-			}
-
-			return hasRights;
+			return HasInstallationRights();
 		}
 
 		/// <summary>
